@@ -1,0 +1,42 @@
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+internal sealed class DelayedReplySender
+{
+    System.Threading.Thread th;
+
+    MessageRouter router;
+
+    internal DelayedReplySender ( MessageRouter _bcbMsgServer)
+    {
+        router = _bcbMsgServer;
+    }
+
+    /// <summary>
+    /// Runs on its own thread and posts a fixed status reply to Channel._rx after one second.
+    /// </summary>
+    private void SendReplyDelayed ()
+    {
+        System.Threading.Thread.Sleep(1000);
+        router.Enqueue(Channel._rx, CreateStatusReply());
+    }
+
+    internal PaymentRequest CreateStatusReply()
+    {
+        PaymentRequest _dataObj = new PaymentRequest( PaymentRequest.RequestKind._SecuityData);
+
+        _dataObj.merchantId = ResourceStrings.GetString(-951408761);
+        _dataObj.Sequence(0x3132);
+
+        return _dataObj;
+    }
+
+    internal void Start ()
+    {
+        th = new System.Threading.Thread ( new ThreadStart(SendReplyDelayed) );
+        th.Start();
+
+    }
+
+}

@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Collections;
+
+
+internal sealed class MessageRouter
+{
+    private MessageQueue rxQueue = new MessageQueue();
+
+    private MessageQueue txQueue = new MessageQueue();
+
+    private MessageQueue repeatQueue = new MessageQueue();
+
+    private MessageQueue magcodeQueue = new MessageQueue();
+
+    private MessageQueue lightQueue = new MessageQueue();
+
+    public MessageRouter() {
+    }
+
+    private MessageQueue GetQueue(Channel _name)
+    {
+        MessageQueue queueObj = null;
+
+        switch (_name)
+        {
+            case Channel._rx: queueObj = rxQueue; break;
+            case Channel._tx: queueObj = txQueue; break;
+            case Channel._repeat: queueObj = repeatQueue; break;
+            case Channel._from_light: queueObj = lightQueue; break;
+            case Channel._from_magcode_unit: queueObj = magcodeQueue; break;
+            default: ErrorText.ThrowError(ResourceStrings.GetString(-951408846)); break;
+        }
+
+        return queueObj;
+    }
+
+    /// <summary>
+    /// The caller must make sure the list is non-empty, because RemoveAt(0) throws on an empty
+    /// list.
+    /// </summary>
+    private void TakeFirst(System.Collections.ArrayList _queue, object _obj, ref MessageBase _value)
+    {
+        IEnumerator listEnum;
+
+        lock (_obj)
+        {
+            listEnum = _queue.GetEnumerator();
+            listEnum.MoveNext();
+            _value = (MessageBase)listEnum.Current;
+            _queue.RemoveAt(0);
+
+        }
+    }
+
+    private void AddItem(System.Collections.ArrayList _queue, object _obj, MessageBase _value, bool _insFlag)
+    {
+        lock (_obj)
+        {
+
+            if (_insFlag)
+            {
+                _queue.Insert(0, _value);
+            }
+            else
+            {
+                _queue.Add(_value);
+            }
+        }
+    }
+
+    private int CountItems(System.Collections.ArrayList _queue, object _obj)
+    {
+        int rest;
+
+        lock (_obj)
+        {
+            rest = _queue.Count;
+        }
+
+        return rest;
+    }
+
+    /// <summary>
+    /// A wait timeout or a null item both come back as a Timeout message. _timeOut -1 waits
+    /// forever.
+    /// </summary>
+    public void Receive(Channel _name, ref MessageBase _value, int _timeOut)
+    {
+        int index = -1;
+        MessageQueue queueObj = GetQueue(_name);
+
+        index = WaitHandle.WaitAny(queueObj.GetWaitHandles(), _timeOut, false);
+        if (index == WaitHandle.WaitTimeout)
+        {
+            _value = new MessageBase( MessageBase.ProtocolKind.Timeout);
+            return;
+        }
+
+        TakeFirst(queueObj.GetMessages() ,queueObj.GetSyncRoot(), ref _value);
+
+        // This count check runs outside the lock. An Enqueue between TakeFirst and Reset can leave
+        // an item with the signal cleared until the next Set.
+        if (queueObj.GetMessages().Count == 0)
+        {
+            queueObj.GetSignal().Reset();
+        }
+
+        if (_value == null)
+        {
+            _value = new MessageBase( MessageBase.ProtocolKind.Timeout);
+        }
+    }
+
+    /// <summary>
+    /// With _insFlag the item goes to the front, so it is taken before older ones.
+    /// </summary>
+    public void EnqueueOrPrepend(Channel _name, MessageBase _value, bool _insFlag)
+    {
+        MessageQueue queueObj = GetQueue(_name);
+
+        AddItem(queueObj.GetMessages(), queueObj.GetSyncRoot(), _value, _insFlag);
+        queueObj.GetSignal().Set();
+    }
+
+    public void Enqueue (Channel _name, MessageBase _value)
+    {
+        EnqueueOrPrepend(_name, _value, false);
+    }
+
+    public int GetCount(Channel _name)
+    {
+        MessageQueue queueObj = GetQueue(_name);
+        return CountItems(queueObj.GetMessages(), queueObj.GetSyncRoot());
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Text;
+using System.Threading;
+
+/// <summary>
+/// Runs the serial link for one router. It writes queued frames to the port and posts each reply or
+/// failure back to the POS model channel.
+/// </summary>
+internal sealed class SerialSession
+{
+    private MessageRouter router;
+    private ConnectionInfo mySerialPort;
+    private int readBufferSize;
+    private byte[] buffer;
+
+    public SerialSession(MessageRouter aRouter)
+    {
+        // Replies are read into this fixed 2048-byte buffer, so readBufferSize should not be
+        // larger than that.
+        this.buffer = new byte[2048];
+        ////This class have to use specified router for communication with other parts of application
+        this.router = aRouter;
+    }
+
+    internal void Open(int aBaudRate, string aPortName, int aReadBufferSize)
+    {
+        this.readBufferSize = aReadBufferSize;
+        this.mySerialPort = new ConnectionInfo(aBaudRate, aPortName);
+    }
+
+    ////Disconnect port connection
+    internal void Close()
+    {
+        if (this.mySerialPort != null)
+        {
+            this.mySerialPort.disconnect();
+        }
+    }
+
+    private void sendResultToUI(ControlMessage.ControlCode aResult)
+    {
+        ControlMessage controlMessage = new ControlMessage(aResult, MessageBase.MessageKind.TRANSACTION_RESULTS_FROM_PORT);
+        router.Enqueue(Channel.POS_MODEL_DESTINATION, controlMessage);
+    }
+
+    /// <summary>
+    /// Connects on demand before writing. The write counts as done only if every payload byte was
+    /// written. Any other outcome is reported to the UI and returns false, so no read follows.
+    /// </summary>
+    private bool checkSerialPort(PayloadFrame aFrame)
+    {
+        bool connected = this.mySerialPort.isConnected();
+        bool written = false;
+        if (!connected)
+        {
+            connected = this.mySerialPort.connect();
+        }
+        if (connected)
+        {
+            int bytesWritten = this.mySerialPort.write(aFrame.GetPayload(), readBufferSize);
+            if (bytesWritten == aFrame.GetPayload().Length)
+            {
+                written = true;
+            }
+            else
+            {
+                this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_WRITE_FAILED);
+            }
+        }
+        else
+        {
+            this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_NOT_OPEN);
+        }
+        return written;
+    }
+
+    private void readPointFromPort()
+    {
+        // A zero or negative count is reported as a read timeout. A positive count is copied into
+        // a new frame trimmed to exactly readBytes bytes.
+        int readBytes = this.mySerialPort.read(ref buffer, readBufferSize);
+        if (readBytes > 0)
+        {
+            PayloadFrame response = new PayloadFrame(MessageBase.ProtocolKind.RESPONSE);
+            response.SetPayload(new byte[readBytes]);
+            System.Array.Copy(buffer, 0, response.GetPayload(), 0, readBytes);
+            router.Enqueue(Channel.POS_MODEL_DESTINATION, response);
+            return;
+        }
+        this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_READ_TIMEOUT);
+    }
+
+    /// <summary>
+    /// Blocks forever on the service channel and handles one message at a time. A send is always
+    /// followed by its read, in that order. A thread abort ends the loop quietly.
+    /// </summary>
+    internal void ProcessLoop()
+    {
+        MessageBase message = null;
+        try
+        {
+            while (true)
+            {
+                router.Receive(Channel.READ_WRITE_SERVICE_DESTINATION, ref message, Timeout.Infinite);
+                switch (message.getType())
+                {
+                    case MessageBase.ProtocolKind.RESPONSE:
+                        PayloadFrame response = (PayloadFrame)message;
+                        if (this.checkSerialPort(response))
+                        {
+                            this.readPointFromPort();
+                        }
+                        break;
+                    case MessageBase.ProtocolKind.PORT_CONTROL_MESSAGE:
+                        ControlMessage portControlMessage = (ControlMessage)message;
+                        if (portControlMessage.GetKind() == ControlMessage.ControlCode.CLOSE_CONNECTION)
+                        {
+                            this.mySerialPort.disconnect();
+                        }
+                        break;
+                    default:
+                        ErrorText.ThrowError(ResourceStrings.GetString(-951403453));
+                        break;
+                }
+            }
+        }
+        catch (ThreadAbortException)
+        {
+        }
+    }
+}
