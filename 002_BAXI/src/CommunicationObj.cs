@@ -25,6 +25,93 @@ internal class Message2 : MessageBase
 		Array.Copy(DataConverter.CharsToBytes(text.ToCharArray(), text.Length), 0, data, index, text.Length);
 		index += text.Length;
 	}
+
+	/// <summary>
+	/// Makes the message for a frame the terminal sent, by its tag byte. The bytes are copied,
+	/// because the link layer reuses its buffer; a 'I' frame loses its tag, which Serialize adds
+	/// back.
+	/// </summary>
+	internal static Message2 Create(ProtocolKind kind, byte[] data, int len)
+	{
+		byte[] copy = new byte[len];
+		Array.Copy(data, 0, copy, 0, len);
+		switch (len > 0 ? (char)copy[0] : '\0')
+		{
+			case '[': return new BoolStatusMessage(copy, len);
+			case 'D': return new DisplayFrame(copy, len);
+			case 'A': return new TextMessage2(copy, len);
+			case 'B': return new DetailTextMessage(copy, len);
+			case 'C': return new ResultMessage(copy, len);
+			case 'b': return new DataMessage(copy, len);
+			case 'c': return new RawPayloadMessage(copy, len);
+			case '`': return new ControlFrame(copy, len);
+			case 'I':
+				byte[] body = new byte[len - 1];
+				Array.Copy(copy, 1, body, 0, len - 1);
+				return new ProtocolFrame(body, len - 1);
+		}
+		Message2 message = new Message2(kind);
+		message.payload = copy;
+		message.payloadLength = len;
+		message.tag = len > 0 ? copy[0] : (byte)0;
+		return message;
+	}
+
+	internal byte GetTag()
+	{
+		return tag;
+	}
+
+	internal byte[] GetPayloadBytes()
+	{
+		return payload;
+	}
+
+	/// <summary>
+	/// The raw payload, tag included.
+	/// </summary>
+	internal virtual void Serialize(out byte[] data)
+	{
+		data = new byte[payloadLength];
+		Array.Copy(payload, 0, data, 0, payloadLength);
+	}
+
+	/// <summary>
+	/// The TLD blocks after the tag byte.
+	/// </summary>
+	internal override byte[] GetAllTLDTags()
+	{
+		if (payload == null || payloadLength < 1)
+			return null;
+		byte[] blocks = new byte[payloadLength - 1];
+		Array.Copy(payload, 1, blocks, 0, payloadLength - 1);
+		return blocks;
+	}
+
+	/// <summary>
+	/// The value of one TLD block as text, or null when the payload has no such block.
+	/// </summary>
+	internal string GetTagValue(byte[] tldTag)
+	{
+		byte[] blocks = GetAllTLDTags();
+		byte[] value;
+		if (blocks == null || !FrameCodec.FindMatchingBlock(tldTag, blocks, out value))
+			return null;
+		return new string(DataConverter.BytesToChars(value, value.Length));
+	}
+
+	internal override string GetData(byte[] tldTag)
+	{
+		return GetTagValue(tldTag);
+	}
+
+	/// <summary>
+	/// Makes NUL bytes in a text payload printable.
+	/// </summary>
+	protected void dd(ref byte[] data, int length)
+	{
+		DataConverter.ReplaceByte('\0', ' ', ref data, length);
+	}
 }
 
 sealed class RawPayloadMessage : Message2
@@ -50,6 +137,18 @@ sealed class ResponseMessage : Message2
 		request = paymentRequest;
 		tag = (byte)'R';
 	}
+
+	/// <summary>
+	/// Tag, track type, then the track data.
+	/// </summary>
+	internal override void Serialize(out byte[] data)
+	{
+		int index = 0;
+		data = new byte[2 + request.extraInfo.Length];
+		data[index++] = tag;
+		data[index++] = request.flags;
+		CopyText(request.extraInfo, data, ref index);
+	}
 }
 
 sealed class ResultMessage : Message2
@@ -71,6 +170,14 @@ sealed class ResultMessage : Message2
 		payloadLength = length;
 		tag = (byte)'C';
 	}
+
+	/// <summary>
+	/// The terminal's wait time in ms.
+	/// </summary>
+	internal int GetTimeout()
+	{
+		return m_iValue * 1000;
+	}
 }
 
 sealed class AckMessage : Message2
@@ -79,6 +186,19 @@ sealed class AckMessage : Message2
 	{
 		request = paymentRequest;
 		tag = 0xAA;
+	}
+
+	/// <summary>
+	/// Tag, the administration code big-endian, then the operator id.
+	/// </summary>
+	internal override void Serialize(out byte[] data)
+	{
+		int index = 0;
+		data = new byte[3 + request.merchantId.Length];
+		data[index++] = tag;
+		data[index++] = (byte)(request.Sequence() >> 8);
+		data[index++] = (byte)(request.Sequence() & 255);
+		CopyText(request.merchantId, data, ref index);
 	}
 }
 

@@ -28,6 +28,11 @@ internal sealed class NativeMethods
     internal static Guid    PrimaryInterfaceGuid = new Guid(0x25dbce51, 0x6c8f, 0x4a72, 0x8a, 0x6d, 0xb5, 0x4c, 0x2b, 0x4f, 0xc8, 0x35);
     internal static Guid    SecondaryInterfaceGuid = new Guid(0xA5DCBF10, 0x6530, 0x11D2, 0x90, 0x1F, 0x00, 0xC0, 0x4F, 0xB9, 0x51, 0xED);
 
+    internal enum BroadcastType
+    {
+        DBT_DEVTYP_DEVICEINTERFACE = 5
+    }
+
     //  Structures                      
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct DeviceInterfaceBroadcast

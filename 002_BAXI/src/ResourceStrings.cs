@@ -32,6 +32,13 @@ internal static class ResourceStrings
 
                 checkValue = 1610370;
                 Stream resourceStream = assembly.GetManifestResourceStream("\u2001\u2001\u2001\u2004\u2004\u2009\u2005\u2000\u2009\u200B\u200A\u2007\u2002\u2007");
+                // Without the resource every id stands for itself, as a hex code.
+                if (resourceStream == null)
+                {
+                    value = string.Intern(id.ToString("X"));
+                    cache.Add(id, value);
+                    return value;
+                }
                 int frame = 1;
                 System.Diagnostics.StackTrace stackTrace = new System.Diagnostics.StackTrace(frame, false);
                 checkValue ^= 6470 | frame;

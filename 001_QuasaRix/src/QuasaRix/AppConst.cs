@@ -17,10 +17,11 @@ namespace Quasarix
         public static bool TestMode = false;
         public static string failedPayments = AppConst.AppdataPath + @"PerformedPaymentsToBeMyWebLogUpdated.xml";
         public static int IdleTimeInSecsBeforeClosing = 180; 
+        public const string DateTimeLogFormat = "yyyy-MM-dd HH:mm:ss";
 
 
         // Live web service url
-        public const string myWebLogServiceUrl = "https://www.myweblog.se/API/api_quasarix_utf8.php";
+        public static string myWebLogServiceUrl = Environment.GetEnvironmentVariable("QUASARIX_MYWEBLOG_URL") ?? "https://www.myweblog.se/API/api_quasarix_utf8.php";
 
         public static string TransactionFile
         {

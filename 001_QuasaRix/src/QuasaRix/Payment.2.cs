@@ -36,9 +36,53 @@ namespace Quasarix
 
       
 
-        public Payment()
+        public Payment(Userinfo user, Config config)
         {
+            _currentUser = user;
+            _config = config;
             InitializeComponent();
+
+            _labelName.Text = string.Format("{0} {1}", user.GivenName, user.Surname);
+            _labelBrukernavn.Text = user.Username;
+            _labelSaldoAmount.Text = user.BalanceString;
+
+            switch (AppConst.TerminalType)
+            {
+                case TerminalType.point:
+                    _point = new PAYPOINTAPILib.paypoint();
+                    _point.OnReturn += _point_OnReturn;
+                    _point.OnStatus += _point_OnStatus;
+                    break;
+                case TerminalType.nets:
+                    _nets = new BaxiCtrl();
+                    _nets.OnLocalMode += _nets_OnLocalMode;
+                    _nets.OnError += _nets_OnError;
+                    _nets.OnDisplayText += _nets_OnDisplayText;
+                    _nets.OnPrintText += _nets_OnPrintText;
+                    // The port is named as on Windows: "COM3" is port 3.
+                    _nets.ComPort = int.Parse(new string(config.BetalingsterminalPort.Where(char.IsDigit).ToArray()));
+                    _nets.BaudRate = config.Baudrate;
+                    _nets.HostIpAddress = config.HostIpAddress;
+                    _nets.HostPort = config.HostPort;
+                    _nets.LogFilePath = AppConst.AppdataPath.TrimEnd('\\');
+                    _nets.LogFilePrefix = "baxi";
+                    _nets.VendorInfoExtended = "QRX;1;0;0;";
+                    _nets.TraceLevel = 1;
+                    _nets.IndicateEotTransaction = 0;
+                    _nets.CutterSupport = 0;
+                    _nets.PrinterWidth = 24;
+                    _nets.DisplayWidth = 20;
+                    _nets.PowerCycleCheck = 0;
+                    _nets.TidSupervision = 0;
+                    _nets.AutoGetCustomerInfo = 0;
+                    _nets.TerminalReady = 0;
+                    if (_nets.Open() != 1)
+                        GenericTools.Logger("Could not open the terminal: " + _nets.MethodRejectCode + " " + _nets.MethodRejectInfo, AppConst.logfile);
+                    break;
+            }
+
+            _lastActivity = DateTime.Now;
+            _BWAppExit.RunWorkerAsync();
         }
 
         private void Payment_Load(object sender, EventArgs e)

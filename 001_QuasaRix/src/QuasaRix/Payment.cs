@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using Newtonsoft.Json.Linq;
+using Quasarix;
 
 namespace QuasaRix
 {

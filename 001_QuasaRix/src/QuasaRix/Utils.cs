@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using System.Net.Sockets;
 using System.Net;
 using System.Text.Json;
+using Quasarix;
 
 namespace QuasaRix
 {
@@ -311,7 +312,7 @@ namespace QuasaRix
             var base64EncodedBytes = Convert.FromBase64String(base64EncodedData);
             // Latin-1 maps every byte to one character, so any decoded bytes convert without
             // replacement. Invalid Base64 throws FormatException.
-            return Encoding.Latin1.GetString(base64EncodedBytes);
+            return Encoding.GetEncoding(28591).GetString(base64EncodedBytes);
         }
 
         /// <summary>

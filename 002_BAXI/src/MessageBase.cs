@@ -1,0 +1,266 @@
+using System;
+
+/// <summary>
+/// The members of the message hierarchy that the subclasses override and the receive loops read.
+/// </summary>
+internal partial class MessageBase
+{
+    /// <summary>
+    /// What a message is for; it decides the receive loop branch. Several names share one value.
+    /// </summary>
+    internal enum ProtocolKind
+    {
+        Timeout,
+        Eot = Timeout,
+        Error = Timeout,
+        RawData,
+        Frame,
+        Message = Frame,
+        TerminalMessage = Frame,
+        REQUEST = Frame,
+        Request,
+        HostData,
+        RESPONSE = HostData,
+        Control,
+        PORT_CONTROL_MESSAGE = Control,
+        State,
+        Log,
+        Text = Log
+    }
+
+    /// <summary>
+    /// The kind of a message that reaches the client, paired with the event it raises.
+    /// </summary>
+    internal enum MessageKind
+    {
+        Data,
+        SendFailed,
+        TRANSACTION_RESULTS_FROM_PORT,
+        Raw,
+        APP_INIT_OK = Raw,
+        Text,
+        APP_DISPLAY_TEXT = Text,
+        Detail,
+        APP_REPORT_TEXT = Detail,
+        Display,
+        APP_LOCAL_MODE = Display,
+        Frame,
+        APP_TLD_DATA = Frame,
+        Status,
+        APP_STD_RSP = Status,
+        TransactionDone,
+        APP_TERMINAL_READY = TransactionDone,
+        Failure,
+        APP_ERROR = Failure
+    }
+
+    internal ProtocolKind GetProtocolKind()
+    {
+        return m_enMID;
+    }
+
+    internal ProtocolKind getType()
+    {
+        return GetProtocolKind();
+    }
+
+    internal MessageKind GetMessageType()
+    {
+        return messageType;
+    }
+
+    internal virtual string Describe()
+    {
+        return GetType().Name;
+    }
+
+    internal virtual string GetDescription()
+    {
+        return Describe();
+    }
+
+    internal virtual string GetKind()
+    {
+        return null;
+    }
+
+    internal virtual string GetText()
+    {
+        return null;
+    }
+
+    internal string GetLogText()
+    {
+        return GetText();
+    }
+
+    internal virtual string ReadCode() { return null; }
+    internal virtual string ReadText() { return null; }
+    internal virtual string ReadDetail() { return null; }
+    internal virtual string GetPayloadText() { return null; }
+    internal virtual string GetData(byte[] tag) { return null; }
+    internal virtual byte[] GetAllTLDTags() { return null; }
+
+    // Local-mode result fields; only DisplayFrame carries them.
+    internal virtual int ReadSecondaryCode() { return 0; }
+    internal virtual int GetResultCode() { return 0; }
+    internal virtual int ParseCountField() { return 0; }
+    internal virtual int GetEntryMode() { return -1; }
+    internal virtual int ParseAmountField() { return 0; }
+    internal virtual string GetFullText() { return ""; }
+    internal virtual string GetFirstField() { return ""; }
+    internal virtual string GetThirdField() { return ""; }
+    internal virtual string GetFourthField() { return ""; }
+    internal virtual string GetFifthField() { return ""; }
+    internal virtual string GetEmptyText() { return ""; }
+
+    // The names ReceiveLoop reads them by.
+    internal string GetDisplayText() { return ReadText(); }
+    internal string GetPrintText() { return ReadDetail(); }
+    internal string GetRespXml() { return ReadCode(); }
+    internal int GetResult() { return GetResultCode(); }
+    internal int GetAccUpdate() { return ReadSecondaryCode(); }
+    internal int GetIssuerId() { return ParseCountField(); }
+    internal int GetVerifMethod() { return GetEntryMode(); }
+    internal int GetAmount() { return ParseAmountField(); }
+    internal string GetResultData() { return GetFullText(); }
+    internal string GetDate() { return GetFirstField(); }
+    internal string GetTime() { return GetThirdField(); }
+    internal string GetSessionNo() { return GetFifthField(); }
+    internal string GetInvoiceNo() { return GetFourthField(); }
+    internal string GetAuth() { return GetEmptyText(); }
+}
+
+internal sealed partial class StateMessage
+{
+    /// <summary>
+    /// A request's outcome, named by the session, by BaxiCtrl (with its reject codes) and by
+    /// Describe.
+    /// </summary>
+    internal enum MessageState
+    {
+        Ok,
+        ERR_NONE = Ok,
+        Ready = Ok,
+        Failed,
+        ERR_OTHER_ERROR = Failed,
+        Busy,
+        ERR_OPER_NOT_ALLOWED = Busy,
+        Pending,
+        ERR_RESULT_DATA_NOT_PRESENT = Pending,
+        Idle = Pending,
+        NotOpen,
+        ERR_HW_STATE = NotOpen,
+        Closed = NotOpen
+    }
+}
+
+internal sealed partial class PaymentRequest
+{
+    /// <summary>
+    /// What a request asks the terminal to do, named by BaxiCtrl, by the session and by Describe.
+    /// An administration (merchant id and sequence) goes out as ParamsFrame and a transfer (the
+    /// amount fields) as ReceiptMessage.
+    /// </summary>
+    internal enum RequestKind
+    {
+        Poll,
+        None = Poll,
+        Query,
+        OPT = Query,
+        Balance = Query,
+        Open,
+        CRE = Open,
+        Authorization = Open,
+        Close,
+        CLO = Close,
+        Cancellation = Close,
+        TransferAmount,
+        SND_ADM_VAR = TransferAmount,
+        Purchase = TransferAmount,
+        Administration,
+        SND_TXN = Administration,
+        TransferAmountNoReply,
+        _SecuityData = TransferAmountNoReply,
+        Deposit = TransferAmountNoReply,
+        TransferExtended,
+        SND_BIB_ADM_VAR = TransferExtended,
+        Cashback = TransferExtended,
+        SendPacket,
+        SND_BIB_TXN = SendPacket,
+        Completion = SendPacket,
+        SendFrame,
+        _CardLogRequest = SendFrame,
+        Refund = SendFrame,
+        Reversal,
+        SND_DATA_VAR = Reversal
+    }
+}
+
+internal sealed partial class ControlMessage
+{
+    /// <summary>
+    /// Port, link and session control codes. The host-link failures are answered to the terminal
+    /// like the operator replies; session failures map onto BaxiCtrl's error codes.
+    /// </summary>
+    internal enum ControlCode
+    {
+        SEND_BYTES,
+        PORT_CONNECTED,
+        CONNECTION_OPENED,
+        OPEN_CONNECTION,
+        CONNECTION_CLOSED,
+        CONNECTION_FAILED,
+        PORT_DISCONNECTED,
+        CLOSE_CONNECTION,
+        HostDisconnected = CLOSE_CONNECTION,
+        SERIAL_PORT_NOT_OPEN,
+        NoCustomerPresence = SERIAL_PORT_NOT_OPEN,
+        SERIAL_PORT_WRITE_FAILED,
+        ProcessedInEcr = SERIAL_PORT_WRITE_FAILED,
+        SERIAL_PORT_READ_TIMEOUT,
+        WrongPassword = SERIAL_PORT_READ_TIMEOUT,
+        Cancel,
+        ProtocolError,
+        _tx = ProtocolError,
+        DataError = ProtocolError,
+        Timeout,
+        NoAnswer = Timeout,
+        RetriesExceeded,
+        CommError = RetriesExceeded,
+        InvalidState,
+        Busy = InvalidState,
+        HostError,
+        PortError,
+        PowerCycle,
+        TerminalCommand,
+        EotReceived
+    }
+}
+
+internal sealed partial class DisplayFrame
+{
+    /// <summary>
+    /// Frames from the terminal never set Kind, so the zero value must not be Aborted.
+    /// </summary>
+    internal enum DisplayKind
+    {
+        Empty,
+        Accepted,
+        Rejected,
+        Aborted
+    }
+}
+
+internal sealed partial class FrameCodec
+{
+    internal enum DeviceKind
+    {
+        _none,
+        _cardReader,
+        _terminal,
+        _magcodeUnit,
+        _terminalStatus,
+        _unknown
+    }
+}
