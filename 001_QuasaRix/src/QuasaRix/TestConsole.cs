@@ -16,7 +16,7 @@ namespace Quasarix
         {
 
             Userinfo user;
-            user = Utils.MyWeblogGetBalance("https://www.myweblog.se/API/api_quasarix_utf8.php", "404-airtest", "TEST_PASSWORD_PLACEHOLDER", "771111");
+            user = Utils.MyWeblogGetBalance(AppConst.myWebLogServiceUrl, "404-airtest", "TEST_PASSWORD_PLACEHOLDER", "771111");
 
             _tetConsoleRichTextBoxMessages.AppendText("username: " + user.Username + Environment.NewLine);
             _tetConsoleRichTextBoxMessages.AppendText("givenname: " + user.GivenName + Environment.NewLine);

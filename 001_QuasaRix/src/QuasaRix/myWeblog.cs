@@ -155,7 +155,7 @@ namespace Quasarix
             postData.Add("CardType", cardType);
             // The parsing of the reply decides PaymentRegistrationOk; only the username and amount
             // are set here in every case.
-            MyWeblogPayment payment = new MyWeblogPayment(WebFetcher("https://www.myweblog.se/API/api_quasarix_utf8.php", postData));
+            MyWeblogPayment payment = new MyWeblogPayment(WebFetcher(AppConst.myWebLogServiceUrl, postData));
             payment.Username = user.Username;
             payment.Amount = amount;
             // On failure the terminal and transaction ids are copied onto the payment, so a failed
@@ -178,7 +178,7 @@ namespace Quasarix
             postData.Add("TerminalID", config.Baxnummer);
             postData.Add("amount", amount);
             postData.Add("TransactionID", transactionId);
-            MyWeblogCapture capture = new MyWeblogCapture(WebFetcher("https://www.myweblog.se/API/api_quasarix_utf8.php", postData));
+            MyWeblogCapture capture = new MyWeblogCapture(WebFetcher(AppConst.myWebLogServiceUrl, postData));
             if (!capture.CaptureOk)
             {
                 capture.TerminalId = config.Baxnummer;
