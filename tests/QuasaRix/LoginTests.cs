@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Quasarix;
 using Xunit;
 
-namespace QuasaRix.Tests.Program
+namespace ProgramTests
 {
     [Collection("program")]
     public class LoginTests

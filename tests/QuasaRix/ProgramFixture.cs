@@ -9,7 +9,7 @@ using Quasarix;
 using QuasaRix.StandIns;
 using Xunit;
 
-namespace QuasaRix.Tests.Program
+namespace ProgramTests
 {
     /// <summary>
     /// The program's files in a folder of their own, and the myWebLog and SMTP stand-ins running.
@@ -86,6 +86,7 @@ namespace QuasaRix.Tests.Program
                     texts.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + " " + GetMessage(box));
                     box.DialogResult = DialogResult.OK;
                     box.Close();
+                    Application.DoEvents();
                 }
             };
             timer.Start();

@@ -22,6 +22,8 @@ namespace Quasarix
             _buttonSave.Click += _buttonSave_Click;
             Controls.Add(_grid);
             Controls.Add(_buttonSave);
+            AcceptButton = _buttonSave;
+            ActiveControl = _buttonSave;
         }
 
         private void _buttonSave_Click(object sender, EventArgs e)
