@@ -326,7 +326,9 @@ internal sealed class PortMonitor : NativeWindow
         this.productID = aProductID;
         this.vendorID = aVendorID;
         this.serialMonitorStatus = true;
-        deviceNotificationInit();
+        // Device notifications come from a Windows window; elsewhere there is none to listen to.
+        if (!DataConverter.IsUnixPlatform())
+            deviceNotificationInit();
     }
 
     internal bool IsStarted()
@@ -340,7 +342,8 @@ internal sealed class PortMonitor : NativeWindow
     internal void Stop(int aProductID, string aVendorID)
     {
         this.serialMonitorStatus = false;
-        NativeMethods.UnregisterDeviceNotification(deviceNotificationHandle);
+        if (!DataConverter.IsUnixPlatform())
+            NativeMethods.UnregisterDeviceNotification(deviceNotificationHandle);
     }
 
     private static bool containsVID(string vendor)

@@ -32,10 +32,11 @@ internal static class ResourceStrings
 
                 checkValue = 1610370;
                 Stream resourceStream = assembly.GetManifestResourceStream("\u2001\u2001\u2001\u2004\u2004\u2009\u2005\u2000\u2009\u200B\u200A\u2007\u2002\u2007");
-                // Without the resource every id stands for itself, as a hex code.
+                // Without the resource every id stands for an empty text. (A longer stand-in, such
+                // as the id in hex, overruns the fixed-width frames the texts are copied into.)
                 if (resourceStream == null)
                 {
-                    value = string.Intern(id.ToString("X"));
+                    value = string.Empty;
                     cache.Add(id, value);
                     return value;
                 }

@@ -28,6 +28,19 @@ namespace ProgramTests
         }
 
         [Fact]
+        public void ConfigWordOpensTheConfigFormAndEnds()
+        {
+            ProgramRunner program = new ProgramRunner();
+            program.WriteConfig("123456", "Point");
+
+            int exit = program.Run("-config", 60, "wait_window 'QuasaRix Config'", "press ^Lagre$");
+
+            Assert.True(exit == 0, program.Output);
+            Assert.Contains("config.xml saved", program.Read("log.txt"));
+            Assert.DoesNotContain("Starting login form", program.Read("log.txt"));
+        }
+
+        [Fact]
         public void UnknownTerminalTypeEndsWith199()
         {
             ProgramRunner program = new ProgramRunner();
