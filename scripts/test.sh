@@ -6,6 +6,8 @@ bash scripts/install.sh
 dotnet build QuasaRix.slnx -nologo -v q
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
 export MONO_IOMAP=all
+# The card-terminal stand-in's shim lets the library's serial port open its pseudo-terminal.
+export LD_PRELOAD=$PWD/stubs/CardTerminal/bin/Debug/net48/ptyshim.so
 log=$(mktemp)
 status=0
 xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/bin/Debug/net48/QuasaRix.Tests.dll 2>&1 | tee "$log" || status=$?

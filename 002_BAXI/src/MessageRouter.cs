@@ -99,11 +99,14 @@ internal sealed class MessageRouter
 
         TakeFirst(queueObj.GetMessages() ,queueObj.GetSyncRoot(), ref _value);
 
-        // This count check runs outside the lock. An Enqueue between TakeFirst and Reset can leave
-        // an item with the signal cleared until the next Set.
-        if (queueObj.GetMessages().Count == 0)
+        // The check and Reset hold the lock that EnqueueOrPrepend holds for its add and Set, so the
+        // signal stays set exactly while items are queued.
+        lock (queueObj.GetSyncRoot())
         {
-            queueObj.GetSignal().Reset();
+            if (queueObj.GetMessages().Count == 0)
+            {
+                queueObj.GetSignal().Reset();
+            }
         }
 
         if (_value == null)
@@ -119,8 +122,11 @@ internal sealed class MessageRouter
     {
         MessageQueue queueObj = GetQueue(_name);
 
-        AddItem(queueObj.GetMessages(), queueObj.GetSyncRoot(), _value, _insFlag);
-        queueObj.GetSignal().Set();
+        lock (queueObj.GetSyncRoot())
+        {
+            AddItem(queueObj.GetMessages(), queueObj.GetSyncRoot(), _value, _insFlag);
+            queueObj.GetSignal().Set();
+        }
     }
 
     public void Enqueue (Channel _name, MessageBase _value)

@@ -241,6 +241,7 @@ namespace QuasaRix.CardTerminal
                         Send(Ascii("[00]"));
                         Deliver(Ascii("A000DATA MOTTATT"));
                         Deliver(LocalMode(true, 0));
+                        Deliver(Ascii("I1="));
                         break;
                     case (byte)'I':
                         // A request for terminal data; host replies are taken inside a purchase.

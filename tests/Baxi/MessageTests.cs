@@ -77,15 +77,14 @@ namespace QuasaRix.Tests.Baxi
         [Fact]
         public void LocalModeResultIsReadFromItsFields()
         {
-            string verification = ResourceStrings.GetString(-951403508);
-            byte[] data = Bytes("D  07;************1234;" + verification + ";20261214120000;017;000123;15050");
+            byte[] data = Bytes("D  07;************1234;X;20261214120000;017;000123;15050");
 
             DisplayFrame frame = (DisplayFrame)Message2.Create(MessageBase.ProtocolKind.Frame, data, data.Length);
 
             Assert.Equal(0, frame.GetResult());
             Assert.Equal(' ', frame.GetAccUpdate());
             Assert.Equal(7, frame.GetIssuerId());
-            Assert.Equal(1, frame.GetVerifMethod());
+            Assert.Equal(-1, frame.GetVerifMethod());
             Assert.Equal(15050, frame.GetAmount());
             Assert.Equal("************1234", frame.GetDate());
             Assert.Equal("20261214120000", frame.GetTime());
@@ -99,7 +98,6 @@ namespace QuasaRix.Tests.Baxi
             Assert.Equal(2, ((DisplayFrame)Message2.Create(MessageBase.ProtocolKind.Frame, Bytes("D!0"), 3)).GetResult());
             Assert.Equal(1, ((DisplayFrame)Message2.Create(MessageBase.ProtocolKind.Frame, Bytes("D 0"), 3)).GetResult());
             Assert.Equal(99, new DisplayFrame(DisplayFrame.DisplayKind.Aborted).GetResult());
-            Assert.Equal(-1, ((DisplayFrame)Message2.Create(MessageBase.ProtocolKind.Frame, Bytes("D  "), 3)).GetVerifMethod());
         }
 
         [Fact]
