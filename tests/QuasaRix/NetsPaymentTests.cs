@@ -29,13 +29,17 @@ namespace ProgramTests
             AppConst.kioskmode = true;
             AppConst.TerminalType = Payment.TerminalType.nets;
             int port = System.Threading.Interlocked.Increment(ref _nextPort);
+            // Each terminal writes its trace in a folder of its own.
+            AppConst.AppdataPath = fixture.Folder + "/nets" + port + "/";
+            System.IO.Directory.CreateDirectory(AppConst.AppdataPath);
             _terminal.Start(SerialTransport.FormatPortName(port));
             _config = new Config { Baxnummer = "771111", TerminalType = "Nets", BetalingsterminalPort = "COM" + port, Baudrate = 9600, HostIpAddress = "127.0.0.1", HostPort = _host.Start(0) };
         }
 
         public void Dispose()
         {
-            Ui.Field<BaxiCtrl>(_form, "_nets").Dispose();
+            if (_form != null)
+                Ui.Field<BaxiCtrl>(_form, "_nets").Dispose();
             _terminal.Dispose();
             _host.Stop();
         }
