@@ -7,7 +7,7 @@ dotnet build QuasaRix.slnx -nologo -v q
 export MONO_IOMAP=all
 # The stand-ins for myWebLog (port 8088) and the SMTP server (port 25; set smtpServer 127.0.0.1),
 # and for the Nets card terminal on COM1 and its host (port 9670).
-mono stubs/Services/bin/Debug/net48/QuasaRix.StandIns.exe 8088 25 &
+mono stubs/Services/bin/Debug/net48/QuasaRix.StandIns.exe 8088 25 8089 8090 &
 standins=$!
 mono stubs/CardTerminal/bin/Debug/net48/QuasaRix.CardTerminal.exe 1 9670 &
 terminal=$!

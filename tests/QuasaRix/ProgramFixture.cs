@@ -18,6 +18,8 @@ namespace ProgramTests
     {
         public readonly MyWebLogServer MyWebLog;
         public readonly SmtpServer Smtp = new SmtpServer();
+        public readonly NetworkTerminal Terminal = new NetworkTerminal();
+        public readonly ReceiptService Receipts = new ReceiptService();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "quasarix-tests-" + Guid.NewGuid().ToString("N"));
 
         public ProgramFixture()
@@ -27,16 +29,22 @@ namespace ProgramTests
             AppConst.ConfigFilePath = Folder + "/config.xml";
             AppConst.logfile = Folder + "/log.txt";
             AppConst.failedPayments = Folder + "/failed.xml";
-            MyWebLog = new MyWebLogServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "members.txt"));
+            MyWebLog = new MyWebLogServer(Path.Combine(Path.GetDirectoryName(typeof(ProgramFixture).Assembly.Location), "members.txt"));
             MyWebLog.Start(18088);
             AppConst.myWebLogServiceUrl = MyWebLog.Url;
             Smtp.Start(25);
+            Terminal.Start(18089);
+            Receipts.Start(18090);
+            Environment.SetEnvironmentVariable("QUASARIX_MYWEBLOG_URL", MyWebLog.Url);
+            Environment.SetEnvironmentVariable("QUASARIX_API_URL", Receipts.Url);
         }
 
         public void Dispose()
         {
             MyWebLog.Stop();
             Smtp.Stop();
+            Terminal.Stop();
+            Receipts.Stop();
         }
     }
 
@@ -72,9 +80,10 @@ namespace ProgramTests
         }
 
         /// <summary>
-        /// Runs the action, answering each message box it shows with OK; gives the boxes' texts.
+        /// Runs the action, answering each message box it shows (with OK unless told otherwise); gives
+        /// the boxes' texts.
         /// </summary>
-        internal static List<string> AnsweringMessageBoxes(Action action)
+        internal static List<string> AnsweringMessageBoxes(Action action, DialogResult answer = DialogResult.OK)
         {
             List<string> texts = new List<string>();
             bool done = false;
@@ -84,7 +93,7 @@ namespace ProgramTests
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                 {
                     texts.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + " " + GetMessage(box));
-                    box.DialogResult = DialogResult.OK;
+                    box.DialogResult = answer;
                     box.Close();
                     Application.DoEvents();
                 }

@@ -35,7 +35,7 @@ namespace ProgramTests
 
         internal int Run(string words, int seconds, params string[] steps)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QuasaRix.exe");
+            string exe = Path.Combine(Path.GetDirectoryName(typeof(ProgramRunner).Assembly.Location), "QuasaRix.exe");
             StringBuilder script = new StringBuilder();
             script.AppendLine("wait_window() { for i in $(seq 150); do w=$(xdotool search --name \"$1\" 2>/dev/null | tail -1); [ -n \"$w\" ] && sleep 0.5 && return 0; sleep 0.2; done; echo \"no window $1\"; return 1; }");
             script.AppendLine("key() { xdotool key \"$@\"; }");

@@ -131,7 +131,7 @@ namespace QuasaRix
             postData.Add("TerminalBatchNumber", batchNumber);
             postData.Add("CardType", cardType);
 
-            MyWeblogPayment payment = new MyWeblogPayment(await WebFetcherAsync("https://api.myweblog.se/api_quasarix.php", postData));
+            MyWeblogPayment payment = new MyWeblogPayment(await WebFetcherAsync(Environment.GetEnvironmentVariable("QUASARIX_MYWEBLOG_URL") ?? "https://api.myweblog.se/api_quasarix.php", postData));
             payment.Username = user.Username;
             payment.Amount = amount;
 
@@ -154,7 +154,7 @@ namespace QuasaRix
             postData.Add("amount", amount);
             postData.Add("TransactionID", transactionId);
 
-            MyWeblogCapture capture = new MyWeblogCapture(await WebFetcherAsync("https://api.myweblog.se/api_quasarix.php", postData));
+            MyWeblogCapture capture = new MyWeblogCapture(await WebFetcherAsync(Environment.GetEnvironmentVariable("QUASARIX_MYWEBLOG_URL") ?? "https://api.myweblog.se/api_quasarix.php", postData));
 
             // As with payments, a failed capture is tagged locally with the terminal and
             // transaction IDs.
@@ -218,7 +218,7 @@ namespace QuasaRix
             _httpClient.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
             try
             {
-                HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/pdf/generate-and-send", content);
+                HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/pdf/generate-and-send", content);
                 return response.IsSuccessStatusCode;
             }
             catch (Exception)
@@ -245,12 +245,12 @@ namespace QuasaRix
                 {
                     if (logEventType == LogType.Info)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/worldline/info", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/worldline/info", content);
                         return response.IsSuccessStatusCode;
                     }
                     else if (logEventType == LogType.Error)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/worldline/error", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/worldline/error", content);
                         return response.IsSuccessStatusCode;
                     }
                 }
@@ -259,12 +259,12 @@ namespace QuasaRix
                 {
                     if (logEventType == LogType.Info)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/myweblog/info", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/myweblog/info", content);
                         return response.IsSuccessStatusCode;
                     }
                     else if (logEventType == LogType.Error)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/myweblog/error", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/myweblog/error", content);
                         return response.IsSuccessStatusCode;
                     }
                 }
@@ -273,12 +273,12 @@ namespace QuasaRix
                 {
                     if (logEventType == LogType.Info)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/quasarix/info", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/quasarix/info", content);
                         return response.IsSuccessStatusCode;
                     }
                     else if (logEventType == LogType.Error)
                     {
-                        HttpResponseMessage response = await _httpClient.PostAsync("https://quasarix-api.example/api/QuasaRixLog/quasarix/error", content);
+                        HttpResponseMessage response = await _httpClient.PostAsync((Environment.GetEnvironmentVariable("QUASARIX_API_URL") ?? "https://quasarix-api.example") + "/api/QuasaRixLog/quasarix/error", content);
                         return response.IsSuccessStatusCode;
                     }
                 }
