@@ -64,7 +64,7 @@ namespace Quasarix
                     _nets.BaudRate = config.Baudrate;
                     _nets.HostIpAddress = config.HostIpAddress;
                     _nets.HostPort = config.HostPort;
-                    _nets.LogFilePath = AppConst.AppdataPath.TrimEnd('\\');
+                    _nets.LogFilePath = AppConst.AppdataPath;
                     _nets.LogFilePrefix = "baxi";
                     _nets.VendorInfoExtended = "QRX;1;0;0;";
                     _nets.TraceLevel = 1;
