@@ -3,10 +3,41 @@ using System;
 namespace Quasarix
 {
     /// <summary>
+    /// The error part of a myWebLog reply, read as Userinfo reads it: an absent or empty errorcode
+    /// is success, a null reply a failed request.
+    /// </summary>
+    public abstract class MyWeblogReply
+    {
+        public int ErrorCode { get; set; }
+        public string ErrorMessage { get; set; }
+
+        /// <summary>
+        /// Returns true for a successful reply; otherwise fills in the error.
+        /// </summary>
+        protected bool ReadReply(string xml)
+        {
+            if (xml == null)
+            {
+                ErrorCode = 500;
+                ErrorMessage = "Kunne ikke kommunisere med myWebLog";
+                return false;
+            }
+            string errorcode = Utils.XmlRegexParser(xml, "errorcode");
+            if (String.IsNullOrEmpty(errorcode))
+                return true;
+            int code;
+            int.TryParse(errorcode, out code);
+            ErrorCode = code;
+            ErrorMessage = Utils.XmlRegexParser(xml, "message");
+            return false;
+        }
+    }
+
+    /// <summary>
     /// Result of a myWebLog RegisterTransaction call, parsed from the XML reply as Userinfo is.
     /// Also the record kept in the transaction and failed-payment files.
     /// </summary>
-    public class MyWeblogPayment
+    public class MyWeblogPayment : MyWeblogReply
     {
         public string Username { get; set; }
         public string Amount { get; set; }
@@ -14,8 +45,6 @@ namespace Quasarix
         public string TransactionId { get; set; }
         public bool PaymentRegistrationOk { get; set; }
         public string NewBalance { get; set; }
-        public int ErrorCode { get; set; }
-        public string ErrorMessage { get; set; }
         public int CardLastFour { get; set; }
         public int TerminalBatchNumber { get; set; }
         public string ReplyFromTerminal { get; set; }
@@ -28,31 +57,14 @@ namespace Quasarix
         {
         }
 
-        /// <summary>
-        /// A null reply means the request failed.
-        /// </summary>
         public MyWeblogPayment(string xml)
         {
             PaymentDate = DateTime.Now;
-            if (xml == null)
-            {
-                ErrorCode = 500;
-                ErrorMessage = "Kunne ikke kommunisere med myWebLog";
-                return;
-            }
-            string errorcode = Utils.XmlRegexParser(xml, "errorcode");
-            if (String.IsNullOrEmpty(errorcode))
+            if (ReadReply(xml))
             {
                 PaymentRegistrationOk = true;
                 TransactionId = Utils.XmlRegexParser(xml, "TransactionID");
                 NewBalance = Utils.XmlRegexParser(xml, "Balance");
-            }
-            else
-            {
-                int code;
-                int.TryParse(errorcode, out code);
-                ErrorCode = code;
-                ErrorMessage = Utils.XmlRegexParser(xml, "message");
             }
         }
     }
@@ -60,13 +72,11 @@ namespace Quasarix
     /// <summary>
     /// Result of a myWebLog RegisterCapture call, parsed from the XML reply as Userinfo is.
     /// </summary>
-    public class MyWeblogCapture
+    public class MyWeblogCapture : MyWeblogReply
     {
         public bool CaptureOk { get; set; }
         public string TerminalId { get; set; }
         public string TransactionId { get; set; }
-        public int ErrorCode { get; set; }
-        public string ErrorMessage { get; set; }
 
         public MyWeblogCapture()
         {
@@ -74,24 +84,10 @@ namespace Quasarix
 
         public MyWeblogCapture(string xml)
         {
-            if (xml == null)
-            {
-                ErrorCode = 500;
-                ErrorMessage = "Kunne ikke kommunisere med myWebLog";
-                return;
-            }
-            string errorcode = Utils.XmlRegexParser(xml, "errorcode");
-            if (String.IsNullOrEmpty(errorcode))
+            if (ReadReply(xml))
             {
                 CaptureOk = true;
                 TransactionId = Utils.XmlRegexParser(xml, "TransactionID");
-            }
-            else
-            {
-                int code;
-                int.TryParse(errorcode, out code);
-                ErrorCode = code;
-                ErrorMessage = Utils.XmlRegexParser(xml, "message");
             }
         }
     }
