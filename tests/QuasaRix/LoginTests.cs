@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Quasarix;
 using Xunit;
@@ -59,6 +60,36 @@ namespace ProgramTests
             Assert.False(form.loginSuccessfull);
             Assert.Equal("Feil brukernavn eller passord", form.user.LoginErrorText);
             Assert.Contains("Login failed", File.ReadAllText(AppConst.logfile));
+        }
+
+        [Fact]
+        public void AdminButtonOpensTheAdminFormFromTheRunningLogin()
+        {
+            LoginForm form = new LoginForm(new Config { Baxnummer = "771111" });
+            string admin = null;
+            Timer click = new Timer { Interval = 200 }, close = new Timer { Interval = 200 };
+            click.Tick += (s, e) =>
+            {
+                click.Stop();
+                Ui.Call(form, "button1_Click_1", null, System.EventArgs.Empty);
+                form.Close();
+            };
+            close.Tick += (s, e) =>
+            {
+                Form open = Application.OpenForms.OfType<Adminmode>().FirstOrDefault();
+                if (open != null)
+                {
+                    admin = open.Text;
+                    open.Close();
+                }
+            };
+            click.Start();
+            close.Start();
+
+            Application.Run(form);
+            close.Stop();
+
+            Assert.Equal("QuasaRix Admin - 771111", admin);
         }
 
         [Fact]

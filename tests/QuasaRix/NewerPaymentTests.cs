@@ -87,9 +87,9 @@ namespace ProgramTests
             int posts = _fixture.Receipts.Posts.Count;
             QuasaRix.Payment form = Form();
 
-            List<string> boxes = Pay(form, "200,50");
+            List<string> boxes = Pay(form, "19,99");
 
-            Assert.Equal("20050", _fixture.MyWebLog.Transactions.Last()["amount"]);
+            Assert.Equal("1999", _fixture.MyWebLog.Transactions.Last()["amount"]);
             Assert.Empty(boxes);
             Assert.Empty(PostsSince(posts));
         }
@@ -150,6 +150,9 @@ namespace ProgramTests
             DateTime start = DateTime.Now.AddSeconds(-1);
             Func<bool> printed = () => folders.Where(Directory.Exists).SelectMany(f => Directory.GetFiles(f, "*.pdf")).Any(f => File.GetLastWriteTime(f) > start);
             ComboBox printers = Ui.Field<ComboBox>(form, "_comboBoxPrinters");
+            printers.SelectedIndex = -1;
+            Ui.Call(form, "_buttonPrint_Click", null, EventArgs.Empty);
+            Assert.Equal("Velg en skriver", Status(form));
             printers.SelectedItem = "Kvittering";
 
             Ui.Call(form, "_buttonPrint_Click", null, EventArgs.Empty);

@@ -63,6 +63,7 @@ namespace ProgramTests
             var transaction = _fixture.MyWebLog.Transactions.Last();
             Assert.Equal("15050", transaction["amount"]);
             Assert.Equal("4321", transaction["CardLastFour"]);
+            Assert.Matches("^T[0-9]{6}B771111D[0-9]{12}$", transaction["TransactionID"]);
             Assert.Equal(transaction["TransactionID"], _fixture.MyWebLog.Captures.Last()["TransactionID"]);
             Assert.Equal("Betaling utført.", Status(form));
             Assert.Equal((before + 150.50m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Ui.Field<Label>(form, "_labelSaldoAmount").Text);
@@ -72,6 +73,21 @@ namespace ProgramTests
             Assert.Equal(4321, record.CardLastFour);
             Assert.Equal(int.Parse(transaction["TerminalBatchNumber"]), record.TerminalBatchNumber);
             Assert.Contains("Getting message from terminal: TAST PIN", System.IO.File.ReadAllText(AppConst.logfile));
+        }
+
+        [Fact]
+        public void BatchWithLettersIsBookedAs000()
+        {
+            Payment form = Form();
+            PAYPOINTAPILib.paypoint point = Ui.Field<PAYPOINTAPILib.paypoint>(form, "_point");
+            typeof(PAYPOINTAPILib.paypoint).GetProperty("result").SetValue(point, (short)32);
+            typeof(PAYPOINTAPILib.paypoint).GetProperty("printNormal").SetValue(point, "BAX: Point0000-1 *****4321 REF:12AB34      SEQ: 017\n");
+            Ui.Field<Button>(form, "_buttonPay").Enabled = false;
+
+            Ui.AnsweringMessageBoxes(() => Ui.Call(form, "_point_OnReturn"));
+
+            Assert.Equal("000", _fixture.MyWebLog.Transactions.Last()["TerminalBatchNumber"]);
+            Assert.True(Ui.Field<Button>(form, "_buttonPay").Enabled);
         }
 
         [Fact]

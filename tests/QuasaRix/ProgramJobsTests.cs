@@ -25,9 +25,15 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void ManualCreditIsRegisteredAndCaptured()
+        public void ManualCreditIsRegisteredAndCapturedWithTheConfiguredPassword()
         {
             decimal before = _fixture.MyWebLog.Members["404-student"].Balance;
+            Credit refused = new Credit(new Config { Baxnummer = "771111", CreditPassword = "not-the-password" });
+            Ui.Field<TextBox>(refused, "_textBoxMWLid").Text = "404-student";
+            Ui.Field<TextBox>(refused, "_textBoxAmount").Text = "100";
+            Ui.Call(refused, "_buttonCredit_Click", null, EventArgs.Empty);
+            Assert.Equal(before, _fixture.MyWebLog.Members["404-student"].Balance);
+
             Credit form = new Credit(new Config { Baxnummer = "771111" });
             Ui.Field<TextBox>(form, "_textBoxMWLid").Text = "404-student";
             Ui.Field<TextBox>(form, "_textBoxAmount").Text = "250,5";
@@ -36,6 +42,7 @@ namespace ProgramTests
 
             Assert.Equal(before + 250.50m, _fixture.MyWebLog.Members["404-student"].Balance);
             Assert.Equal("ManualUpdate", _fixture.MyWebLog.Transactions.Last()["CardType"]);
+            Assert.Matches("^T000B771111D[0-9]{12}$", _fixture.MyWebLog.Transactions.Last()["TransactionID"]);
             Assert.Equal(_fixture.MyWebLog.Transactions.Last()["TransactionID"], _fixture.MyWebLog.Captures.Last()["TransactionID"]);
         }
 

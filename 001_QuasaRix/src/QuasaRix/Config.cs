@@ -14,6 +14,8 @@ namespace Quasarix
         public string MyWebLogClubId { get; set; }
         public string AdminEmailAddress { get; set; }
         public string smtpServer { get; set; }
+        // The password that manual credits (-credit) are registered with in myWebLog.
+        public string CreditPassword { get; set; } = "404-airtest";
 
         // The terminal's host, for TerminalType Nets.
         public string HostIpAddress { get; set; }

@@ -18,13 +18,13 @@ namespace Quasarix
         {
             Userinfo u = new Userinfo();
             u.Username = _textBoxMWLid.Text;
-            u.Password = "404-airtest";
+            u.Password = _config.CreditPassword;
             double doubleAmount;
 
             if(double.TryParse(_textBoxAmount.Text.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out doubleAmount))
             {
                 int amount = (int) Math.Round(doubleAmount * 100);
-                TransId _id = new TransId(_config.Baxnummer, "000");
+                TransId _id = new TransId("000", _config.Baxnummer);
                 string pan = "9999";
                 string batchnumber = "000";
                 string cardtype = "ManualUpdate";

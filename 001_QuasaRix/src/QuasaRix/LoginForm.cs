@@ -124,7 +124,7 @@ namespace Quasarix
         {
             GenericTools.Logger("Starting admin form", AppConst.logfile);
             Adminmode form = new Adminmode(_config);
-            Application.Run(form);
+            form.ShowDialog();
         }
 
         private void LoginForm_Load(object sender, EventArgs e)

@@ -149,6 +149,7 @@ namespace Quasarix
         {
             // Initialize empty string
             _netsReturnDataRaw = null;
+            _netsReturnData = null;
             // Pressing Pay restarts the idle countdown that _BWAppExit_DoWork checks.
             _lastActivity = DateTime.Now;   // Initialize time
 
@@ -194,7 +195,7 @@ namespace Quasarix
                 else
                 {
                     if (amountInOre < 100) { GenericTools.Logger("Amount < 1 kr used: " + _textBoxAmount.Text, AppConst.logfile); }
-                    if (amountInOre > 1000000) { GenericTools.Logger("Amount > 10000 kr used: " + _textBoxAmount.Text, AppConst.logfile); }
+                    if (amountInOre >= 1000000) { GenericTools.Logger("Amount >= 10000 kr used: " + _textBoxAmount.Text, AppConst.logfile); }
                     MessageBox.Show("Beløpet må være på 1 krone eller mer, og mindre enn 10.000 kroner.", "Feil", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 }
@@ -280,7 +281,7 @@ namespace Quasarix
                 // Check the terminal-batch to see if it is numbers only... because some terminal eco-systems combine letters to it.
                 // If there's letters or something else odd in this number, use 000 instead, since this number is used for refunding.
 
-                bool terminalBatch2 = System.Text.RegularExpressions.Regex.IsMatch(terminalBatch1, @"\d{1,}");
+                bool terminalBatch2 = System.Text.RegularExpressions.Regex.IsMatch(terminalBatch1, @"^\d{1,}$");
 
                 if (!terminalBatch2)
                 {
@@ -288,7 +289,7 @@ namespace Quasarix
                     terminalBatch1 = "000";
                 }
 
-                _transactionId = new TransId(_config.Baxnummer, terminalBatch1);
+                _transactionId = new TransId(terminalBatch1, _config.Baxnummer);
 
                 _amountInOrePaid = _amountInOreToBePaid;    // This would be smarter to get from the terminal itself. On a related note, modulo this need, would it be necessary to send both paymentId and amount, or just paymentid?
 
@@ -444,7 +445,7 @@ namespace Quasarix
 
                     // Check the terminal-batch to see if it is numbers only... because some terminal eco-systems combine letters to it.
                     // If there's letters or something else odd in this number, use 000 instead, since this number is used for refunding.
-                    if (!System.Text.RegularExpressions.Regex.IsMatch(terminalBatch, @"\d{1,}"))
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(terminalBatch, @"^\d{1,}$"))
                     {
                         Logger("Error getting batch number, using 000 instead.");
                         terminalBatch = "000";

@@ -202,9 +202,8 @@ namespace QuasaRix
             {
                 GenericTools.Logger("Trying to perform payment. Amount: " + amount, AppConst.logfile, _config);
 
-                // The cast truncates rather than rounds, so any fraction below one øre is dropped.
-                // For example, 12.345 becomes 1234.
-                int amountInOre = (int)(amount * 100);
+                // Rounded to whole øre, so 4.35 (434.99999... in binary) becomes 435.
+                int amountInOre = (int)Math.Round(amount * 100);
 
                 // The accepted range is 100 to 2500000 øre, that is 1 kr up to _maxAmount kr, both
                 // ends inclusive.
@@ -508,6 +507,11 @@ namespace QuasaRix
 
         private void _buttonPrint_Click(object sender, EventArgs e)
         {
+            if (_comboBoxPrinters.SelectedItem == null)
+            {
+                _labelToolStripStatusLabelPayment.Text = "Velg en skriver";
+                return;
+            }
             GenericTools.Logger("Printing receipt to printer " + _comboBoxPrinters.SelectedItem.ToString(), AppConst.logfile, _config);
             PrinterHelper ph = new PrinterHelper(_receipt);
             ph.Print(_comboBoxPrinters.SelectedItem.ToString());

@@ -19,10 +19,12 @@ namespace Quasarix
         [STAThread]
         static void Main(string[] args)
         {
-            if (args.Contains("kioskmode", StringComparer.OrdinalIgnoreCase))
+            // The user name and password follow the word, wherever it stands.
+            int kiosk = Array.FindIndex(args, a => a.Equals("kioskmode", StringComparison.OrdinalIgnoreCase));
+            if (kiosk >= 0 && args.Length > kiosk + 2)
             {
-                AppConst.argUsername = args[1];
-                AppConst.argPassword = args[2];
+                AppConst.argUsername = args[kiosk + 1];
+                AppConst.argPassword = args[kiosk + 2];
                 AppConst.kioskmode = true;
             }
 
@@ -79,6 +81,7 @@ namespace Quasarix
                     GenericTools.Logger("Starting admin form", AppConst.logfile);
                     Adminmode form = new Adminmode(config);
                     Application.Run(form);
+                    Environment.Exit(0);
                 }
 
                 if (args.Contains("-credit", StringComparer.OrdinalIgnoreCase))
@@ -86,6 +89,7 @@ namespace Quasarix
                     GenericTools.Logger("Starting credit form", AppConst.logfile);
                     Credit form = new Credit(config);
                     Application.Run(form);
+                    Environment.Exit(0);
                 }
 
 

@@ -22,7 +22,7 @@ namespace QuasaRix
         /// </summary>
         public static async Task<string> WebFetcherAsync(string url, Dictionary<string, string> postData)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             // A null or empty dictionary becomes one empty-named, empty-valued field, so the POST
             // still carries a multipart body.
             if (postData == (null) || (postData.Count == 0))
@@ -203,7 +203,7 @@ namespace QuasaRix
         /// </summary>
         internal async Task<bool> SendKvittering(string email, string text)
         {
-            HttpClient _httpClient = new HttpClient();
+            using HttpClient _httpClient = new HttpClient();
 
             var requestData = new
             {
@@ -233,7 +233,7 @@ namespace QuasaRix
         /// </summary>
         internal async Task<bool> SendLogToHome(object data, LogClass logType, LogType logEventType)
         {
-            HttpClient _httpClient = new HttpClient();
+            using HttpClient _httpClient = new HttpClient();
 
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
             var content = new StringContent(json, Encoding.UTF8, "application/json");

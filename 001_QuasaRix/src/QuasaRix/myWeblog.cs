@@ -92,7 +92,7 @@ namespace Quasarix
             // This is a process-wide setting: it stops every later request from sending an Expect:
             // 100-continue header, not just this one.
             ServicePointManager.Expect100Continue = false;
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             // UploadValues always posts, so a null collection is replaced with a single blank
             // pair.
             if (postData == null)
