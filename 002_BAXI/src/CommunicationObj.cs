@@ -217,9 +217,8 @@ sealed class ReceiptMessage : Message2
 	internal override void Serialize(out byte[] data)
 	{
 		string strField;
-		// 62 is the fixed part and assumes an 8 character merchant id: 1 tag + 20 zeros + 8 id + 1
-		// + 1 + 11 amount + 1 + 11 + 1 + 11 = 66, so the base must match the id length or the
-		// copies overrun or leave gaps.
+		// 62 is the fixed part with the four-digit merchant id that the validator requires: 1 tag +
+		// 20 zeros + 4 id + 1 + 1 + 11 amount + 1 + 11 + 1 + 11.
 		int length = 62;
 		int index = 0;
 		if (request.customerName != null)

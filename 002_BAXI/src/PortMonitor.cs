@@ -173,6 +173,8 @@ internal sealed class PortMonitor : NativeWindow
                     {
                         if (friendlyName.Contains(vendorID))
                         {
+                            // Kept, so that the port's removal is recognised.
+                            productID = portNumber;
                             portAddedEvent(comPortName, portNumber);
                         }
                     }
@@ -281,6 +283,8 @@ internal sealed class PortMonitor : NativeWindow
         deviceNotificationHandle = NativeMethods.RegisterDeviceNotification(this.Handle,
                                                                     buffer,
                                                                     DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
+        // The filter is read during the call only.
+        Marshal.FreeHGlobal(buffer);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Collections;
 using System.Windows.Forms;
@@ -166,7 +167,7 @@ internal sealed class SerialTransport : TransportBase
 
     internal bool TryOpenPortByName(string startPortString)
     {
-        bool success = true;
+        bool success = false;
         System.Collections.ArrayList portList = new System.Collections.ArrayList();
 
         if (DataConverter.IsUnixPlatform())
@@ -184,7 +185,7 @@ internal sealed class SerialTransport : TransportBase
         }
 
         // The loop stops at the first port that opens. An entry with an unparsable index sets
-        // success false and moves on.
+        // success false and moves on; an empty list opens nothing and gives false.
         foreach (string name in portList)
         {
             int _channelIndex = ParsePortIndex(name);
@@ -333,7 +334,9 @@ internal sealed class SerialTransport : TransportBase
                 frame = new PayloadFrame( MessageBase.ProtocolKind.RawData);
                 frame.SetPayload(new Byte[rev]);
 
-                serialPort.Read(frame.GetPayload(), 0, rev);
+                // Read may return fewer bytes than BytesToRead reported; only those are passed on.
+                rev = serialPort.Read(frame.GetPayload(), 0, rev);
+                frame.SetPayload(frame.GetPayload().Take(rev).ToArray());
                 router.Enqueue( Channel._tx, frame);
             }
             catch (Exception)
@@ -346,8 +349,8 @@ internal sealed class SerialTransport : TransportBase
 
 
     /// <summary>
-    /// Unix reader: a TimeoutException only means no data yet, and other errors are rethrown while
-    /// the loop should still run.
+    /// Unix reader: a TimeoutException only means no data yet; any other error (the port gone, for
+    /// example unplugged) ends the reading.
     /// </summary>
     internal void ReadLoop()
     {
@@ -373,7 +376,8 @@ internal sealed class SerialTransport : TransportBase
             {
                 if (readThreadFlag)
                 {
-                    throw e;
+                    // Rethrown on this thread, the error would end the whole process.
+                    break;
                 }
             }
         }

@@ -334,12 +334,9 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnDisplayText(string text)
         {
-            // Events are raised on the ReceiveLoop thread, not the caller's thread. A concurrent
-            // remove between the check and the call can still null the field.
-            if (OnDisplayTextDelegate != null)
-            {
-                OnDisplayTextDelegate(text);
-            }
+            // Events are raised on the ReceiveLoop thread, not the caller's thread. The field is
+            // read once, so a concurrent remove cannot null it between the check and the call.
+            OnDisplayTextDelegate?.Invoke(text);
         }
         
 
@@ -348,10 +345,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnTerminalReady()
         {
-            if (OnTerminalReadyDelegate != null)
-            {
-                OnTerminalReadyDelegate();
-            }
+            OnTerminalReadyDelegate?.Invoke();
         }
         
 
@@ -360,10 +354,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnPrintText(string text)
         {
-            if (OnPrintTextDelegate != null)
-            {			
-                OnPrintTextDelegate(text);
-            }
+            OnPrintTextDelegate?.Invoke(text);
         }
         
 
@@ -372,10 +363,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnLocalMode(int result, int accumulatorUpdate, int issuerId, int verificationMethod, int totalAmount, string cardData, string timestamp, string sessionNumber, string sequenceNumber, string stanAuth, string localModeResultData)
         {
-            if (OnLocalModeDelegate != null)
-            {
-                OnLocalModeDelegate(result, accumulatorUpdate, issuerId, verificationMethod, totalAmount, cardData, timestamp, sessionNumber, sequenceNumber, stanAuth, localModeResultData);
-            }
+            OnLocalModeDelegate?.Invoke(result, accumulatorUpdate, issuerId, verificationMethod, totalAmount, cardData, timestamp, sessionNumber, sequenceNumber, stanAuth, localModeResultData);
         }
         
 
@@ -384,10 +372,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnError(int errorCode, string errorString)
         {
-            if (OnErrorDelegate != null)
-            {
-                OnErrorDelegate(errorCode, errorString);
-            }
+            OnErrorDelegate?.Invoke(errorCode, errorString);
         }
         
 
@@ -396,10 +381,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnStdRsp(string respContent)
         {
-            if (OnStdRspDelegate != null)
-            {
-                OnStdRspDelegate(respContent);
-            }
+            OnStdRspDelegate?.Invoke(respContent);
         }
     
 
@@ -408,10 +390,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         protected void Fire_OnTLDReceived(string type, byte[] buf)
         {
-            if (OnTLDReceivedDelegate != null)
-            {
-                OnTLDReceivedDelegate(type, buf);
-            }
+            OnTLDReceivedDelegate?.Invoke(type, buf);
         }
         
 
@@ -706,7 +685,6 @@ namespace FENSAREX.BAXI
                 // The logger and port go first so the loops lose their transport before they are
                 // aborted.
                 mxConfig.Reset();
-                mxConfig = null;
             }
           
             // Disconnect serial port if not closed before..
@@ -720,6 +698,8 @@ namespace FENSAREX.BAXI
             Destroy_Thread(ref mxAppThread);
             Destroy_Thread(ref mxUserThread);
             Destroy_Thread(ref mxApiThread);
+            // Dropped only now: a loop still running writes to the reset logger, which ignores it.
+            mxConfig = null;
          
             mxRespHandler = null;
             mxParser = null;
@@ -830,8 +810,15 @@ namespace FENSAREX.BAXI
             {
                 // Close must run before Cancel_Threads: it sends the close request and waits for
                 // the reply, which needs the threads and the router still alive.
-                Close();
-                Cancel_Threads();
+                try
+                {
+                    Close();
+                }
+                finally
+                {
+                    // A failed close still releases the threads and the port.
+                    Cancel_Threads();
+                }
             }
         }
         
