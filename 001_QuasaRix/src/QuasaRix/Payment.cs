@@ -1,475 +1,585 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
-using System.Drawing.Printing;
-using System.Globalization;
-using System.Text.Json;
-using System.Text.RegularExpressions;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using PAYPOINTAPILib;
+using FENSAREX.BAXI;
+using System.Threading;
+using System.Globalization;
 
-using Newtonsoft.Json.Linq;
-using Quasarix;
-
-namespace QuasaRix
+namespace Quasarix
 {
     public partial class Payment : Form
     {
-        private Userinfo _currentUser;
-        private Config _config;
-        private int _amountInOreToBePaid;
-        private int _amountInOrePaid;
-        private TransId _transactionId;
-        private string _issuerName;
 
-        /// <summary>
-        /// This is read from the background worker thread. Only a pay click resets it, so other
-        /// interaction does not postpone the idle exit.
-        /// </summary>
-        private DateTime _lastActivity = DateTime.Now;
-        private String _receipt = "";
-        private static int _maxAmount = 25000; // Default max amount payment limit
-        private int _cutAmount = 0; // Amount in øre cut for creditcard fee
-        /// <summary>
-        /// The static _maxAmount is initialised before any instance field, so this is 2500000 øre.
-        /// </summary>
-        private int _maxAmountInOre = _maxAmount * 100;
+        Userinfo _currentUser;
+        private Config _config;
+        int _amountInOreToBePaid = 0;
+        int _amountInOrePaid = 0;
+        private string _netsReturnDataRaw = null;
+        private string _netsReturnData;
+        private DateTime _lastActivity;
+        private TransId _transactionId;
+
+        PAYPOINTAPILib.paypoint _point;
+        BaxiCtrl _nets;
+
+        public enum TerminalType
+        {
+            point,
+            nets
+        }
+
+
+      
 
         public Payment(Userinfo user, Config config)
         {
-
-            _config = config;
             _currentUser = user;
-
+            _config = config;
             InitializeComponent();
 
-            // Fill in username, name, balance etc
             _labelName.Text = string.Format("{0} {1}", user.GivenName, user.Surname);
-            _labelSaldoAmount.Text = user.Balance.ToString();
             _labelBrukernavn.Text = user.Username;
-            _labelToolStripStatusLabelPayment.Text = "Klar til betaling";
+            _labelSaldoAmount.Text = user.BalanceString;
 
-            // Fill in negative balance og payment textbox
-            if (user.Balance < 0)
-                _textBoxAmount.Text = Math.Abs(user.Balance).ToString();
+            switch (AppConst.TerminalType)
+            {
+                case TerminalType.point:
+                    _point = new PAYPOINTAPILib.paypoint();
+                    _point.OnReturn += _point_OnReturn;
+                    _point.OnStatus += _point_OnStatus;
+                    break;
+                case TerminalType.nets:
+                    _nets = new BaxiCtrl();
+                    _nets.OnLocalMode += _nets_OnLocalMode;
+                    _nets.OnError += _nets_OnError;
+                    _nets.OnDisplayText += _nets_OnDisplayText;
+                    _nets.OnPrintText += _nets_OnPrintText;
+                    // The port is named as on Windows: "COM3" is port 3.
+                    _nets.ComPort = int.Parse(new string(config.BetalingsterminalPort.Where(char.IsDigit).ToArray()));
+                    _nets.BaudRate = config.Baudrate;
+                    _nets.HostIpAddress = config.HostIpAddress;
+                    _nets.HostPort = config.HostPort;
+                    _nets.LogFilePath = AppConst.AppdataPath;
+                    _nets.LogFilePrefix = "baxi";
+                    _nets.VendorInfoExtended = "QRX;1;0;0;";
+                    _nets.TraceLevel = 1;
+                    _nets.IndicateEotTransaction = 0;
+                    _nets.CutterSupport = 0;
+                    _nets.PrinterWidth = 24;
+                    _nets.DisplayWidth = 20;
+                    _nets.PowerCycleCheck = 0;
+                    _nets.TidSupervision = 0;
+                    _nets.AutoGetCustomerInfo = 0;
+                    _nets.TerminalReady = 0;
+                    if (_nets.Open() != 1)
+                        GenericTools.Logger("Could not open the terminal: " + _nets.MethodRejectCode + " " + _nets.MethodRejectInfo, AppConst.logfile);
+                    break;
+            }
 
-            // Start backgroundworker to monitor idle time
+            _lastActivity = DateTime.Now;
             _BWAppExit.RunWorkerAsync();
-
         }
-
 
         private void Payment_Load(object sender, EventArgs e)
         {
-            int thePayAmount = 1500;
-
-            // The notice and the fee menu items require a positive rate. The cut at payment checks
-            // only DoCutCreditcard.
-            if (_config.DoCutCreditcard && _config.CreditcardCut > 0)
-            {
-                // The fee group box sits at y=347, below the default 400-pixel height, so the form
-                // is fixed at 550 to show it.
-                this.MaximumSize = new Size(330, 550);
-                this.MinimumSize = new Size(330, 550);
-
-                _richTextBoxDisclaimer.Clear();
-                _richTextBoxDisclaimer.SelectionFont = new Font("Segoe UI", 9f, FontStyle.Bold);
-                _richTextBoxDisclaimer.SelectionColor = Color.DarkRed;
-                _richTextBoxDisclaimer.AppendText(
-                    $"Ved bruk av kredittkort trekkes klubbens gebyr ({_config.CreditcardCut:F2} %) fra beløpet som registreres i MWL.\n\n");
-
-                _richTextBoxDisclaimer.SelectionFont = new Font("Segoe UI", 9f, FontStyle.Regular);
-                // The worked example always uses 1500 kr. CreditcardCut is a percentage, so at 1.6
-                // it shows 24.00 deducted and 1476.00 credited.
-                _richTextBoxDisclaimer.AppendText(
-                    $"Eks: Betales {thePayAmount} kr med MasterCard/ApplePay etc trekkes {thePayAmount * (_config.CreditcardCut/100):F2}, og saldo oppdateres med kr {thePayAmount-(thePayAmount * (_config.CreditcardCut/100)):F2}\n\n");
-
-                _richTextBoxDisclaimer.SelectionFont = new Font("Segoe UI", 9f, FontStyle.Bold);
-                _richTextBoxDisclaimer.AppendText("Vanlig bankkort (BankAxept) gir ingen gebyr.");
-
-                _groupBoxGebyr.Visible = true;
-
-                beregnBeløpInklToolStripMenuItem.Visible = true;
-
-                leggTilGebyrForKredittkortIValgtBeløpToolStripMenuItem.Visible = true;
-            }
-
-
-
-            // Populate printers combobox
-            try
-            {
-                // If printers cannot be listed, printing is disabled. Sending the receipt by
-                // e-mail remains possible.
-                foreach (string printer in PrinterSettings.InstalledPrinters)
-                {
-                    _comboBoxPrinters.Items.Add(printer);
-                }
-
-                // Set default selected printer
-                PrinterSettings settings = new PrinterSettings();
-                string defaultPrinter = settings.PrinterName;
-
-                // The default printer is only selected when it appears among the installed
-                // printers. Otherwise nothing is selected.
-                if (_comboBoxPrinters.Items.Contains(defaultPrinter))
-                {
-                    _comboBoxPrinters.SelectedItem = defaultPrinter;
-                }
-            }
-            catch (Exception)
-            {
-                _buttonPrint.Enabled = false;
-                LogToFile("Error getting printers");
-            }
-
         }
 
+        // The Delegate-thingie.
 
-        #region MadeOverridable
-        /// <summary>
-        /// Calls from other threads are marshalled to the UI thread with a blocking Invoke. The
-        /// message must be a string, because it is cast directly.
-        /// </summary>
-        public void UpdateBalanceInfoGUI(object message)
+        delegate void ObjectDelegate(object obj);
+
+        public void UpdateBalanceInfo(object message)
         {
 
-            // InvokeRequired required compares the thread ID of the
-            // calling thread to the thread ID of the creating thread.
-            // If these threads are different, it returns true.
+            // Terminal events can arrive on a thread other than the UI thread. Invoke runs this
+            // same method again on the UI thread and waits until it has finished.
             if (this.InvokeRequired)
             {
-                ObjectDelegate d = new ObjectDelegate(UpdateBalanceInfoGUI);
-                this.Invoke(d, new object[] { message });
+                ObjectDelegate a = new ObjectDelegate(UpdateBalanceInfo);
+                this.Invoke(a, new object[] { message });
             }
             else
             {
-                this._labelToolStripStatusLabelPayment.Text = "Ny saldo: " + (string)message;
-                this._labelSaldoAmount.Text = (string)message;
+                // The status text and the balance label show the same string, which is the balance
+                // returned by the member system.
+                _labelToolStripStatusLabelPayment.Text = "Ny saldo: " + (string)message;
+                _labelSaldoAmount.Text = (string)message;
+                
             }
+
         }
+
         public void UpdateToolStripStatus(object message)
         {
             if (this.InvokeRequired)
             {
-                ObjectDelegate d = new ObjectDelegate(UpdateToolStripStatus);
-                this.Invoke(d, new object[] { message });
+                ObjectDelegate a = new ObjectDelegate(UpdateToolStripStatus);
+                this.Invoke(a, new object[] { message });
             }
             else
-                this._labelToolStripStatusLabelPayment.Text = (string)message;
+            {
+                _labelToolStripStatusLabelPayment.Text = (string)message;
+            }
+
         }
 
-        /// <summary>
-        /// This goes through the same marshalling as the GUI updates, so the logger is always
-        /// called on the UI thread.
-        /// </summary>
         public void LogToFile(object message)
         {
             if (this.InvokeRequired)
             {
-                ObjectDelegate d = new ObjectDelegate(LogToFile);
-                this.Invoke(d, new object[] { message });
+                ObjectDelegate a = new ObjectDelegate(LogToFile);
+                this.Invoke(a, new object[] { message });
             }
             else
-                GenericTools.Logger((string)message, AppConst.logfile, _config);
+            {
+                // Going through Invoke means every log write happens on the UI thread, one at a
+                // time.
+                GenericTools.Logger((string)message, AppConst.logfile);
+            }
 
         }
 
-        private delegate void ObjectDelegate(object obj);
 
-
-
-
-
-        #endregion
-
-        private async void _buttonPay_Click(object sender, EventArgs e)
+        private void _buttonPay_Click(object sender, EventArgs e)
         {
-            var utils = new Utils();
+            // Initialize empty string
+            _netsReturnDataRaw = null;
+            _netsReturnData = null;
+            // Pressing Pay restarts the idle countdown that _BWAppExit_DoWork checks.
+            _lastActivity = DateTime.Now;   // Initialize time
 
-            // All per-payment state is cleared first, so nothing from an earlier attempt can reach
-            // the popup or the receipt buttons.
-            _groupboxReceipt.Enabled = false;
-            _lastActivity = DateTime.Now;
-            _amountInOreToBePaid = 0;
-            _amountInOrePaid = 0;
-            _receipt = "";
-            _issuerName = "";
-            _transactionId = null;
-            _cutAmount = 0;
+            // Validate the recieving string.
+            double amount;
+            // Turning a comma into a dot lets both "150,5" and "150.5" parse the same way under
+            // the invariant culture, whatever the machine's regional settings are.
+            bool amountConverted = double.TryParse(_textBoxAmount.Text.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out amount);
 
-            // Parse amount in textbox
-            if (Double.TryParse(_textBoxAmount.Text.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double amount))
+            if (amountConverted)
             {
-                GenericTools.Logger("Trying to perform payment. Amount: " + amount, AppConst.logfile, _config);
+                GenericTools.Logger("Trying to perform payment. Amount: " + amount.ToString(), AppConst.logfile);
 
-                // Rounded to whole øre, so 4.35 (434.99999... in binary) becomes 435.
+                // Converts kroner to øre, so "150,5" becomes 150.5 and then 15050. Math.Round with
+                // no mode rounds a midpoint to the even neighbour, and the cast needs the result
+                // to fit in an int.
                 int amountInOre = (int)Math.Round(amount * 100);
 
-                // The accepted range is 100 to 2500000 øre, that is 1 kr up to _maxAmount kr, both
-                // ends inclusive.
-                if (amountInOre >= 100 && amountInOre <= _maxAmountInOre)
+                // The accepted range is 100 to 999999 øre, which is 1 kr up to just under 10 000
+                // kr. Anything outside it is refused before the terminal is contacted.
+                if ((amountInOre >= 100) && (amountInOre < 1000000))
                 {
+                    // Both terminal result handlers turn this button back on, so every path
+                    // through them has to reach that line or the kiosk cannot take another
+                    // payment.
+                    this._buttonPay.Enabled = false;    // Disable button until transaction is finished.
+
+                    switch (AppConst.TerminalType)
+                    {
+                        case TerminalType.point:
+                            _point.setTransactionData("0000", 50);
+                            _point.startTransaction(48, amountInOre, 0, 48, 0, 0);
+                            break;
+                        case TerminalType.nets:
+                            _nets.TransferAmount_V3("0000", 48, amountInOre, 48, 0,
+                            48, 0,
+                             "", "", "");
+                            break;
+                    }
+                    // We save the amount we expect to be paid in case myWeblog isn't updated OK, so we can try to update again later.
                     _amountInOreToBePaid = amountInOre;
-
-                    _labelToolStripStatusLabelPayment.Text = "Utfør betaling på terminal";
-                    // Closing is blocked until the terminal call returns, and the pay button is
-                    // disabled to prevent a second concurrent request.
-                    ControlBox = false; // Disable close button while payment is processing
-                    _buttonPay.Enabled = false;
-
-                    TerminalClient terminalClient = new TerminalClient(_config);
-
-                    GenericTools.Logger("Sending payment request to terminal for user " + _currentUser.Username, "", _config);
-
-                    // Save config to indicate payment in progress and also save the id of the requesting user
-                    _config.ProcessingPayment = true;
-                    _config.LastUserLoggedOn = _currentUser.Username;
-                    GenericTools.SerializeToXml( _config, AppConst.ConfigFilePath);
-
-                    JObject terminalResponse = await terminalClient.ProcessPayment(amountInOre, _currentUser.Username);
-
-                    if (terminalResponse != null)
-                    {
-                        var responseLogObject = new
-                        {
-                            Date = DateTime.Now.ToString(AppConst.DateTimeLogFormat),
-                            MsgType = "PaymentResponse",
-                            Source = Utils.GetLocalIPAddress(),
-                            UserID = _currentUser.Username,
-                            PaymentResponse = terminalResponse.ToString(Newtonsoft.Json.Formatting.None)
-                        };
-
-                        await GenericTools.LogObject(responseLogObject, Utils.LogClass.WorldLine, Utils.LogType.Info, _config.SendToCentralLogging);
-
-                        // JToken.ToString() renders a JSON true as "True", so the comparison
-                        // matches a boolean flag. A missing receipt node yields null and is
-                        // skipped.
-                        if (terminalResponse["receipt"]?["customer"]?["shouldPrint"]?.ToString() == "True")
-                        {
-                            _receipt = terminalResponse["receipt"]["customer"]["plain"].ToString();
-                            _groupboxReceipt.Enabled = true;
-                        }
-
-                        // Only an "Approved" outcome credits the balance. Every other outcome,
-                        // including an unknown one, leaves _amountInOrePaid at 0, so the fee popup
-                        // below stays hidden.
-                        if (terminalResponse["transactionOutcome"]?.ToString() == "Approved")
-                        {
-
-                            GenericTools.Logger("Payment approved for user " + _currentUser.Username, "", _config);
-
-                            // From here on _amountInOrePaid holds the net amount credited to the
-                            // balance. The gross amount is recovered as _amountInOrePaid +
-                            // _cutAmount in the success payload.
-                            _amountInOrePaid = _amountInOreToBePaid;          // ← official approved amount
-
-                            // New flow to not charge user a cut fee if they pay with Bank Axept
-                            _issuerName = terminalResponse["cardProductName"]?.ToString()?.Trim() ?? "";
-
-                            if (_config.DoCutCreditcard &&
-                                !_issuerName.Equals("bankaxept", StringComparison.OrdinalIgnoreCase))
-                            {
-                                // The fee is taken from the approved amount and rounded to whole
-                                // øre with Math.Round's default banker's rounding. For example,
-                                // 150000 øre at 1.6 % gives a cut of 2400 and a net of 147600. A
-                                // rate of 0 still passes this branch, but the cut is then 0.
-                                _cutAmount = (int)Math.Round(_amountInOrePaid * (_config.CreditcardCut / 100.0));
-                                _amountInOrePaid = _amountInOrePaid - _cutAmount;
-
-                                GenericTools.Logger(
-                                    $"Creditcard cut of {_config.CreditcardCut} % applied (cut {_cutAmount} øre) for user {_currentUser.Username}",
-                                    "",
-                                    _config);
-                            }
-
-                            // Only the last four characters of the masked card number are kept. If
-                            // they are not all digits, "9999" is used in their place.
-                            String _accountLastFour = terminalResponse["maskedPan"].ToString().Substring(terminalResponse["maskedPan"].ToString().Length - 4);
-                            if (!Regex.IsMatch(_accountLastFour, @"\d\d\d\d"))
-                                _accountLastFour = "9999";
-
-                            String _batchNumber = terminalResponse["batchNumber"].ToString();
-
-                            // The transaction id combines the terminal batch number with the
-                            // configured Baxnummer. The same id goes to the balance registration
-                            // and to the log payload.
-                            _transactionId = new TransId(_batchNumber, _config.Baxnummer);
-
-                            GenericTools.Logger("Trying to update myweblogBalance for " + _currentUser.Username, "", _config);
-
-                            MyWeblogPayment _balanceUpdateStatus = await Utils.MyWeblogRegisterTransactionAsync(_currentUser, _config, _amountInOrePaid.ToString(), _transactionId.CreateId(), _accountLastFour, _batchNumber, _issuerName);
-
-                            // The card has already been charged at this point. When registration
-                            // fails, no balance is shown in the GUI, and the failure is only
-                            // logged with the Error level.
-                            if ( _balanceUpdateStatus.PaymentRegistrationOk )
-                            {
-                                // Payment completed and MyWeblog tranasction completed, send info to central database/MyWeblog json
-                                var payload = new
-                                {
-                                    Date = DateTime.Now.ToString(AppConst.DateTimeLogFormat),
-                                    PaymentTransactionCompleted = true,
-                                    Message = "Payment completed and balance updated",
-                                    UserID = _currentUser.Username,
-                                    AmountGross = (_amountInOrePaid + _cutAmount).ToString(),
-                                    AmountCut = _cutAmount.ToString(),
-                                    AmountNet = _amountInOrePaid.ToString(),
-                                    TransactionID = _transactionId.CreateId(),
-                                    CardLastFour = _accountLastFour,
-                                    BatchNumber = _batchNumber,
-                                    Issuer = _issuerName,
-                                    ConfigData = JsonSerializer.Serialize(_config)
-                                };
-
-                                string json = JsonSerializer.Serialize(payload);
-
-                                GenericTools.Logger("MyWeblogBalance updated for " + _currentUser.Username, "", _config);
-                                await GenericTools.LogObject(payload, Utils.LogClass.MyWebLog, Utils.LogType.Info, _config.SendToCentralLogging);
-
-                                UpdateBalanceInfoGUI(_balanceUpdateStatus.NewBalance);
-
-                            }
-                            else
-                            {
-                                // Payment completed but MyWeblog tranasction is not completed, send info to central database/MyWeblog json
-                                var payload = new
-                                {
-                                    Date = DateTime.Now.ToString(AppConst.DateTimeLogFormat),
-                                    PaymentTransactionCompleted = false,
-                                    Message = "Payment completed but balance NOT updated",
-                                    UserID = _currentUser.Username,
-                                    AmountNet = _amountInOrePaid.ToString(),
-                                    TransactionID = _transactionId.CreateId(),
-                                    CardLastFour = _accountLastFour,
-                                    BatchNumber = _batchNumber,
-                                    Issuer = _issuerName,
-                                    ConfigData = JsonSerializer.Serialize(_config)
-                                };
-
-                                string json = JsonSerializer.Serialize(payload);
-
-                                GenericTools.Logger("Update MyweblogBalance failed for " + _currentUser.Username, "", _config);
-
-                                await GenericTools.LogObject(payload, Utils.LogClass.MyWebLog, Utils.LogType.Error, _config.SendToCentralLogging);
-                            }
-
-                        }
-                        else if (terminalResponse["transactionOutcome"]?.ToString() == "Cancelled")
-                        {
-                            _amountInOrePaid = 0;
-                            GenericTools.Logger("Payment cancelled for user " + _currentUser.Username, "", _config);
-                        }
-                        else if (terminalResponse["transactionOutcome"]?.ToString() == "Declined")
-                        {
-                            _amountInOrePaid = 0;
-                            GenericTools.Logger("Payment declined for user " + _currentUser.Username, "", _config);
-                        }
-                        else
-                        {
-                            GenericTools.Logger("Unknown response from terminal " + _currentUser.Username, "", _config);
-                            _amountInOrePaid = 0;
-                        }
-
-                    }
-
-                    // Reset ProcessingPayment flag in config to tell the terminalpolling proccess that payment has status
-                    _config.LastProcessedReceipt = terminalResponse?["receiptNumber"]?.ToString();
-                    _config.ProcessingPayment = false;
-                    GenericTools.SerializeToXml(_config, AppConst.ConfigFilePath);
-
-                    ControlBox = true; // Enable close button
-                    _buttonPay.Enabled = true;
-
-                    if (terminalResponse != null)
-                    {
-                        if (terminalResponse.ContainsKey("transactionOutcome"))
-                        {
-                            if (terminalResponse["transactionOutcome"].ToString().ToLower() == "approved")
-                            {
-                                _labelToolStripStatusLabelPayment.Text = "Betaling gjennomført";
-                            }
-                            else
-                            {
-                                GenericTools.Logger($"Payment not approved or cancelled for user {_currentUser.Username}. Message from terminal: {terminalResponse["transactionOutcome"]}", "", _config);
-                                _labelToolStripStatusLabelPayment.Text = terminalResponse["transactionOutcome"].ToString();
-                            }
-                        }
-                        else
-                        {
-                            GenericTools.Logger("Payment not approved or cancelled for user " + _currentUser.Username + ".", "", _config);
-                            _labelToolStripStatusLabelPayment.Text = "Betaling ikke utført";
-                        }
-                    }
-                    else
-                    {
-                        GenericTools.Logger("Payment not approved or cancelled for user " + _currentUser.Username + ".", "", _config);
-                        _labelToolStripStatusLabelPayment.Text = "Betaling ikke utført";
-                    }
-
                 }
                 else
                 {
-                    if (amountInOre < 100)
-                    {
-                        GenericTools.Logger("Amount < 1 kr used: " + _textBoxAmount.Text, AppConst.logfile, _config);
-                    }
-                    if (amountInOre >= _maxAmountInOre)
-                    {
-                        GenericTools.Logger($"Amount >= {_maxAmount} kr used: " + _textBoxAmount.Text, AppConst.logfile, _config);
-                    }
-                    MessageBox.Show($"Beløpet må være på 1 krone eller mer, og maksimalt {_maxAmount} kroner.", "Feil", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    if (amountInOre < 100) { GenericTools.Logger("Amount < 1 kr used: " + _textBoxAmount.Text, AppConst.logfile); }
+                    if (amountInOre >= 1000000) { GenericTools.Logger("Amount >= 10000 kr used: " + _textBoxAmount.Text, AppConst.logfile); }
+                    MessageBox.Show("Beløpet må være på 1 krone eller mer, og mindre enn 10.000 kroner.", "Feil", MessageBoxButtons.OK, MessageBoxIcon.Information);
+
                 }
 
 
             }
             else
             {
-                GenericTools.Logger("Wrong amount entered in textbox: " + _textBoxAmount.Text, AppConst.logfile, _config);
+                GenericTools.Logger("Wrong amount entered in textbox: " + _textBoxAmount.Text, AppConst.logfile);
                 MessageBox.Show("Kjenner ikke igjen beløpet - vennligst sjekk.", "Feil", MessageBoxButtons.OK, MessageBoxIcon.Information);
-
             }
 
-            // VVVVVVVVVVVVVVV  NEW popup after everything else  VVVVVVVVVVVVVVV
-            if (_amountInOrePaid > 0 &&                                         
-                _config.DoCutCreditcard &&                                    
-                !string.IsNullOrWhiteSpace(_issuerName) &&
-                !_issuerName.Equals("bankaxept", StringComparison.OrdinalIgnoreCase))
-            {                                                                    
-                MessageBox.Show(
-                    $"Betalingen ble gjennomført med {_issuerName}-kort.\n" +   // issuer shown
-                    $"Et gebyr på {_config.CreditcardCut:F2}\u202F% ble trukket fra saldoen i MyWebLog.\n" +
-                    $"Gebyret utgjorde {_cutAmount / 100.0:F2} kr.",            // cut amount
-                    "Gebyr ved bruk av kredittkort",
-                    MessageBoxButtons.OK,
-                    MessageBoxIcon.Information);
-            }
+
         }
+
+        #region meny
 
         private void _omToolStripMenuItem1_Click(object sender, EventArgs e)
         {
             AboutBox box = new AboutBox();
-
             box.ShowDialog();
         }
 
         private void _avsluTtToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            GenericTools.Logger("Quitting application", AppConst.logfile, _config);
-            // Environment.Exit ends the process at once, even while a payment or a config write is
-            // in progress.
+            GenericTools.Logger("Quitting application", AppConst.logfile);
+            // Environment.Exit ends the process straight away, even if a terminal transaction is
+            // still running.
             Environment.Exit(0);
         }
+        #endregion
+
+        #region pointstuff
+
+
+
+        private void _point_OnReturn()
+        {
+            short result = _point.result;
+            int accumulator = _point.accumulator;
+            string printNormal = _point.printNormal;
+            string printSignature = _point.printSignature;
+            string localModeData = _point.localModeData;
+            string reportHeader = _point.reportHeader;
+            var isReportDataAvailable = _point.isReportDataAvailable;
+            var reportData = _point.reportData;
+            var isExtendedReportDataAvaliable = _point.isExtendedReportDataAvaliable;
+            var extendedReportData = _point.extendedReportData;
+            string issuerName = _point.issuerName;
+
+            ObjectDelegate UpdateStatusBar = new ObjectDelegate(UpdateToolStripStatus);
+            ObjectDelegate UpdateBalance = new ObjectDelegate(UpdateBalanceInfo);
+            ObjectDelegate Logger = new ObjectDelegate(LogToFile);
+
+            Logger("Communicating with terminal.");
+
+            // Vi mottar 32 ved godkjenning. Regex velger ut <batch> og de fire siste sifrene på kortet
+            // Eksempel:
+            // BAX: Quasarix-1 *****1234 REF:000012      SEQ: 017
+            // AID: A0 00 00 00 03 80 20 TVR 00 20 00 00 40
+
+            if (result == 32) // Note: This is the result from the nets terminal, not the transaction/myweblog server
+            {
+
+                Logger("Payment approved from card vendor.");
+                string input = printNormal; //Collect raw output from the terminal
+                // Group 1 is the text after "BAX: " up to the first dash, group 2 is the last four
+                // card digits and group 3 is the text after "REF:" up to the next whitespace.
+                // Singleline lets ".+" run across the receipt's line breaks.
+                string regex = @"BAX: (.+?)-.+\*(\d\d\d\d).+REF:(.+?)\s"; // Actual regex
+
+
+                string cardLastFour = (System.Text.RegularExpressions.Regex.Match(input, regex, System.Text.RegularExpressions.RegexOptions.Singleline)).Groups[2].Value.Trim();
+                // If there are no four digits, 9999 is used instead, so the Int32.Parse below
+                // always gets a number.
+                if (!System.Text.RegularExpressions.Regex.IsMatch(cardLastFour, @"\d\d\d\d"))
+                {
+                    cardLastFour = "9999";
+                }
+
+                string terminalBatch1 = (System.Text.RegularExpressions.Regex.Match(input, regex, System.Text.RegularExpressions.RegexOptions.Singleline)).Groups[3].Value.Trim();
+
+                // Check the terminal-batch to see if it is numbers only... because some terminal eco-systems combine letters to it.
+                // If there's letters or something else odd in this number, use 000 instead, since this number is used for refunding.
+
+                bool terminalBatch2 = System.Text.RegularExpressions.Regex.IsMatch(terminalBatch1, @"^\d{1,}$");
+
+                if (!terminalBatch2)
+                {
+                    Logger("Error getting batch number, using 000 instead.");
+                    terminalBatch1 = "000";
+                }
+
+                _transactionId = new TransId(terminalBatch1, _config.Baxnummer);
+
+                _amountInOrePaid = _amountInOreToBePaid;    // This would be smarter to get from the terminal itself. On a related note, modulo this need, would it be necessary to send both paymentId and amount, or just paymentid?
+
+                Logger(String.Format("Trying to update myWebLog with new balance: Current user: {0} ({1} {2}), Amount in øre: {3}, Card last four: {4}, Batch number: {5}, Issuer name: {6}", _currentUser.Username, _currentUser.GivenName, _currentUser.Surname, _amountInOrePaid.ToString(), cardLastFour, terminalBatch1, issuerName));
+
+                MyWeblogPayment res = Utils.MyWeblogRegisterTransaction(_currentUser, _config, _amountInOrePaid.ToString(), _transactionId.CreateId(), cardLastFour, terminalBatch1, issuerName);
+                // This parse and the next one depend on the checks above having replaced any value
+                // that is not a number.
+                res.CardLastFour = Int32.Parse(cardLastFour);
+                res.TerminalBatchNumber = Int32.Parse(terminalBatch1);
+                res.ReplyFromTerminal = printNormal;
+                res.CardVendor = issuerName;
+                res.TerminalId = _config.Baxnummer;
+                
+                if (!res.PaymentRegistrationOk)
+                {
+                    GenericTools.Logger("Betaling ble utført, men my web log kunne ikke oppdateres med betalingsinfo. Lagrer for senere oppdatering", AppConst.logfile);
+                    MessageBox.Show("En feil har oppstått. Betaling har blitt utført, men myWebLog kunne ikke oppdateres med betalingsinformasjon. Dette kan skyldes linjeproblemer, eller at myWebLog er nede. Betalingen blir lagret, og det vil bli gjort forsøk på å oppdatere myWebLog på et senere tidspunkt. Dersom saldoen etter noen dager ikke har blitt oppdatert, må kasserer kontaktes.", "Saldooppdatering feilet", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    // Failed bookings are read in full from the XML file, the new one is appended,
+                    // and the whole list is written back. Every earlier entry is kept for a later
+                    // retry.
+                    List<MyWeblogPayment> tempLog = new List<MyWeblogPayment>();
+                    tempLog = (List<MyWeblogPayment>)GenericTools.DeSerializeFromXml(tempLog, AppConst.failedPayments, false);
+                    tempLog.Add(res);
+                    GenericTools.SerializeToXml(tempLog, AppConst.failedPayments);
+                }
+
+                if (res.PaymentRegistrationOk)
+                {
+                    // Capture is only tried after the registration succeeded. The record is saved
+                    // whether or not the capture is confirmed, with MyWeblogConfirmed set only on
+                    // success.
+                    MyWeblogCapture c = Utils.MyWeblogRegisterCapture(_currentUser, _config, _amountInOrePaid.ToString(), res.TransactionId);
+                    if (c.CaptureOk)
+                    {
+                        res.MyWeblogConfirmed = true;
+                        Logger("Myweblog payment capture OK.");
+                    }
+                    res.MyWeblogCaptureResult = c;
+                    Logger("Saving transaction to xml file.");
+                    Utils.SaveTransaction(res, AppConst.TransactionFile); // Saves the transaction in a "global" list. There might be a better way to do this.
+                    // The new balance is shown only when the booking succeeded. On failure the old
+                    // balance stays on screen.
+                    UpdateBalanceInfo(res.NewBalance);
+                    UpdateStatusBar("Betaling utført.");
+                    
+                }
+
+            }
+
+            // 33 means user canceled payment, or terminal didn't respond
+            if (result == 33)
+            {
+                Logger("Payment rejected.");
+                // MyWebLog wasn't updated, so there is no need to do anything here except updating the GUI. We also register an empty payment to show attempted payments in the report.
+                MyWeblogPayment res = new MyWeblogPayment();
+                res.Username = _currentUser.Username;
+                res.TransactionId = null;
+                res.TerminalId = _config.Baxnummer;
+                res.PaymentRegistrationOk = false;
+                res.PaymentDate = DateTime.Now;
+                Utils.SaveTransaction(res, AppConst.TransactionFile);
+                UpdateToolStripStatus("Ikke kontakt med terminal eller betaling avvist");
+            }
+
+            // Reached for every result code, so the button comes back even after an unknown code.
+            _buttonPay.Enabled = true; // Re-enable button
+
+
+        }
+
+        private void _point_OnStatus(short statusType)
+        {
+
+            string displayText = _point.display; //lest ut status strengen
+
+            // Now we have to "invoke" these in a safe way, cause the "other thread" needs to invoke them. 
+            ObjectDelegate UpdateStatusBar = new ObjectDelegate(UpdateToolStripStatus);
+            ObjectDelegate Logger = new ObjectDelegate(LogToFile);
+            Logger("Getting message from terminal: " + _point.display);
+
+            // Empty display texts are still logged but never shown, so the last real message stays
+            // in the status bar.
+            if (!String.IsNullOrEmpty(displayText))
+            {
+                UpdateStatusBar(displayText);
+            }
+        }
+
+        #endregion
+
+        #region nets_events
+
+        private void _nets_OnLocalMode(int result, int accumulatorUpdate, int issuerId, int verificationMethod, int totalAmount, string cardData, string timestamp, string sessionNumber, string sequenceNumber, string stanAuth, string localModeResultData)
+        {
+            ObjectDelegate UpdateStatusBar = new ObjectDelegate(UpdateToolStripStatus);
+            ObjectDelegate UpdateBalance = new ObjectDelegate(UpdateBalanceInfo);
+            ObjectDelegate Logger = new ObjectDelegate(LogToFile);
+
+            string bankRegex = @"Bax.+\n\n(.+?) ";
+            string cardRegex = @"\*\*\*.+(\d\d\d\d)";
+
+            // Store paymentinfo temporarily:
+            StringBuilder stb = new StringBuilder();
+            stb.Append("result: " + result.ToString());
+            stb.Append("\n accumulatorUpdate: " + accumulatorUpdate.ToString());
+            stb.Append("\n issuerId: " + issuerId.ToString());
+            stb.Append("\n verificationMethod: " + verificationMethod.ToString());
+            stb.Append("\n totalAmount: " + totalAmount.ToString());
+            stb.Append("\n cardData: " + cardData.ToString());
+            stb.Append("\n timestamp: " + timestamp.ToString());
+            stb.Append("\n sessionNumber: " + sessionNumber.ToString());
+            stb.Append("\n sequenceNumber: " + sequenceNumber.ToString());
+            stb.Append("\n stanAuth: " + stanAuth.ToString());
+            stb.Append("\n localModeResultData: " + localModeResultData.ToString());
+            
+            string cardLastFour = "";
+            string terminalBatch = "";
+            string cardVendor = "";
+
+            // On this terminal 0 means approved and 2 means rejected. Other codes fall through to
+            // re-enabling the button.
+            if (result == 0)
+            {
+                int i = 0;  // Counter to prevent endless loop
+                _amountInOrePaid = _amountInOreToBePaid;    // This should be from the terminal, not the posted amount.
+
+                // Waits for _nets_OnPrintText to deliver the receipt text. It checks every 250 ms
+                // and gives up after 22 sleeps, about 5.5 seconds, and it blocks the thread that
+                // raised the event for that whole time. If no text arrives, card digits, batch and
+                // vendor stay empty and the fallbacks below fill in values.
+                while (_netsReturnData == null)
+                {
+                    System.Threading.Thread.Sleep(250);
+                    if (i++ > 20)
+                    {
+                        break;
+                    }
+                }
+
+                if (_netsReturnData != null)
+                {
+                    cardVendor = System.Text.RegularExpressions.Regex.Match(_netsReturnData, bankRegex).Groups[1].Value;
+                    cardLastFour = System.Text.RegularExpressions.Regex.Match(_netsReturnData, cardRegex).Groups[1].Value;
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(cardLastFour, @"\d\d\d\d"))
+                    {
+                        cardLastFour = "9999";
+                    }
+
+                    // On this terminal the session number is used as the batch number, and it ends
+                    // up in both the transaction id and the stored record.
+                    terminalBatch = sessionNumber;
+
+                    // Check the terminal-batch to see if it is numbers only... because some terminal eco-systems combine letters to it.
+                    // If there's letters or something else odd in this number, use 000 instead, since this number is used for refunding.
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(terminalBatch, @"^\d{1,}$"))
+                    {
+                        Logger("Error getting batch number, using 000 instead.");
+                        terminalBatch = "000";
+                    }
+                }
+                _transactionId = new TransId(terminalBatch, _config.Baxnummer);
+                Logger("Payment approved from card vendor.");
+
+
+                Logger(String.Format("Trying to update myWebLog with new balance: Current user: {0} ({1} {2}), Amount in øre: {3}, Card last four: {4}, Batch number: {5}, Issuer name: {6}", _currentUser.Username, _currentUser.GivenName, _currentUser.Surname, _amountInOrePaid.ToString(), cardLastFour, terminalBatch, cardVendor));
+
+                MyWeblogPayment res = Utils.MyWeblogRegisterTransaction(_currentUser, _config, _amountInOrePaid.ToString(), _transactionId.CreateId(), cardLastFour, terminalBatch, cardVendor);
+
+                // Parsing can still fail here, for example when no receipt arrived and
+                // cardLastFour is still empty. The record then gets 9999 for the card digits and 0
+                // for the batch.
+                try
+                {
+                    res.CardLastFour = Int32.Parse(cardLastFour);
+                }
+                catch (Exception)
+                {
+                    res.CardLastFour = 9999;
+                }
+                
+                try
+                {
+                    res.TerminalBatchNumber = Int32.Parse(terminalBatch);
+                }
+                catch (Exception)
+                {
+
+                    res.TerminalBatchNumber = 0;
+                }
+
+                res.ReplyFromTerminal = _netsReturnData;
+                res.CardVendor = cardVendor;
+
+
+                if (!res.PaymentRegistrationOk)
+                {
+                    GenericTools.Logger("Betaling ble utført, men my web log kunne ikke oppdateres med betalingsinfo. Lagrer for senere oppdatering", AppConst.logfile);
+                    MessageBox.Show("En feil har oppstått. Betaling har blitt utført, men myWebLog kunne ikke oppdateres med betalingsinformasjon. Dette kan skyldes linjeproblemer, eller at myWebLog er nede. Betalingen blir lagret, og det vil bli gjort forsøk på å oppdatere myWebLog på et senere tidspunkt. Dersom saldoen etter noen dager ikke har blitt oppdatert, må kasserer kontaktes.", "Saldooppdatering feilet", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    List<MyWeblogPayment> tempLog = new List<MyWeblogPayment>();
+
+                    // The first failed payment has no file to read yet, so the list only starts
+                    // from the file when it exists.
+                    if (File.Exists(AppConst.failedPayments))
+                    {
+                        tempLog = (List<MyWeblogPayment>)GenericTools.DeSerializeFromXml(tempLog, AppConst.failedPayments, false);
+                    }
+                    tempLog.Add(res);
+                    GenericTools.SerializeToXml(tempLog, AppConst.failedPayments);    // Save new failed payments to the logfile
+                }
+
+                // Update myWebLog.         
+                
+                if (res.PaymentRegistrationOk)
+                {
+                    MyWeblogCapture c = Utils.MyWeblogRegisterCapture(_currentUser, _config, _amountInOrePaid.ToString(), res.TransactionId);
+                    if (c.CaptureOk)
+                    {
+                        res.MyWeblogConfirmed = true;
+                        Logger("Myweblog payment capture OK.");
+                    }
+                    res.MyWeblogCaptureResult = c;
+                    Logger("Saving transaction to xml file.");
+                    Utils.SaveTransaction(res, AppConst.TransactionFile); // Saves the transaction in a "global" list. There might be a better way to do this.
+                    UpdateBalanceInfo(res.NewBalance);
+                    UpdateStatusBar("Betaling utført.");
+                }
+            }
+
+            
+            
+            if (result == 2)
+            {
+                Logger("Payment rejected.");
+                // MyWebLog wasn't updated, so there is no need to do anything here except updating the GUI. We also register an empty payment to show attempted payments in the report.
+                MyWeblogPayment res = new MyWeblogPayment();
+                res.Username = _currentUser.Username;
+                res.TerminalId = _config.Baxnummer;
+                res.PaymentRegistrationOk = false;
+                res.PaymentDate = DateTime.Now;
+                Utils.SaveTransaction(res, AppConst.TransactionFile);
+                UpdateStatusBar("Ikke kontakt med terminal eller betaling avvist");
+            }
+
+            _buttonPay.Enabled = true; // Re-enable button
+        }
+
+        private void _nets_OnError(int errorCode, string errorString)
+        {
+        }
+
+        private void _nets_OnDisplayText(string displayText)
+        {
+            // Now we have to "invoke" these in a safe way, cause the "other thread" needs to invoke them. 
+            ObjectDelegate UpdateStatusBar = new ObjectDelegate(UpdateToolStripStatus);
+            ObjectDelegate Logger = new ObjectDelegate(LogToFile);
+            Logger("Getting message from terminal: " + displayText);
+
+            // An empty text would blank the status bar, so only non-empty text is shown, although
+            // every message is still logged.
+            if (!String.IsNullOrEmpty(displayText))
+            {
+                UpdateStatusBar(displayText);
+            }
+
+        }
+
+        private void _nets_OnPrintText(string printText)
+        {
+            if (!String.IsNullOrEmpty(printText))
+            {
+                _netsReturnDataRaw = printText;
+                // Turns each "\n\f" into "\n" so that bankRegex in _nets_OnLocalMode, which
+                // expects "\n\n" after the Bax line, can match across the terminal's page breaks.
+                _netsReturnData = System.Text.RegularExpressions.Regex.Replace(printText, "\n\f", "\n");
+            }
+        }
+        #endregion
+
+        #region resumable_faile_payments
 
         private void _BWAppExit_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The loop returns once IdleTimeInSecsBeforeClosing has passed since the last pay
-            // click. That completes the worker and triggers RunWorkerCompleted.
+            // Checks once a second and ends only when IdleTimeInSecsBeforeClosing seconds have
+            // passed since _lastActivity. That time is set only by pressing Pay, so terminal
+            // events do not count as activity.
             while (_lastActivity.AddSeconds(AppConst.IdleTimeInSecsBeforeClosing) > DateTime.Now)
             {
-                System.Threading.Thread.Sleep(3);
+                System.Threading.Thread.Sleep(1000);
             }
-
-
         }
 
         private void _BWAppExit_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -478,181 +588,16 @@ namespace QuasaRix
 
         private void _BWAppExit_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // In kiosk mode the worker simply ends, and the app stays open with no further idle
-            // check.
-            if (AppConst.kioskmode != true)
+            // In kiosk mode the application stays open after the idle period. Otherwise it ends
+            // the whole process.
+            if (!AppConst.kioskmode)
             {
-                GenericTools.Logger("Application closing due to inactivity", AppConst.logfile, _config);
 
+                GenericTools.Logger("Application closing due to inactivity", AppConst.logfile);
                 Environment.Exit(0);
             }
         }
 
-        private async void button1_Click(object sender, EventArgs e)
-        {
-            // The receipt is sent as it stands, even when it is still empty.
-            if (GenericTools.IsValidMail(_textBoxReceiptMailAdress.Text))
-            {
-                _labelToolStripStatusLabelPayment.Text = "Sender kvittering...";
-                var utils = new Utils();
-                await utils.SendKvittering(_textBoxReceiptMailAdress.Text, _receipt);
-                _labelToolStripStatusLabelPayment.Text = "Kvittering sendt til " + _textBoxReceiptMailAdress.Text;
-                GenericTools.Logger("Receipt sent to " + _textBoxReceiptMailAdress.Text, AppConst.logfile, _config);
-            }
-            else
-            {
-                _labelToolStripStatusLabelPayment.Text = "Ugyldig epostadresse";
-            }
-        }
-
-        private void _buttonPrint_Click(object sender, EventArgs e)
-        {
-            if (_comboBoxPrinters.SelectedItem == null)
-            {
-                _labelToolStripStatusLabelPayment.Text = "Velg en skriver";
-                return;
-            }
-            GenericTools.Logger("Printing receipt to printer " + _comboBoxPrinters.SelectedItem.ToString(), AppConst.logfile, _config);
-            PrinterHelper ph = new PrinterHelper(_receipt);
-            ph.Print(_comboBoxPrinters.SelectedItem.ToString());
-            _labelToolStripStatusLabelPayment.Text = "Kvittering sendt til skriver";
-        }
-
-        private async void dagsavslutningToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            DialogResult dialogResult = MessageBox.Show("Er du sikker på at du vil gjennomføre dagsavslutning på terminalen? DEtte gjøres i utgangspunktet automatisk en gang i døgnet", "Dagsavslutning", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
-
-            if (dialogResult == DialogResult.Yes)
-            {
-
-                var utils = new Utils();
-
-                _groupboxReceipt.Enabled = false;
-
-                TerminalClient terminalClient = new TerminalClient(_config);
-
-                JObject terminalResponse = await terminalClient.Capture();
-                
-                if (terminalResponse != null)
-                {
-                    // End-of-day capture returns the merchant receipt, not the customer receipt,
-                    // and that becomes the receipt that is sent or printed.
-                    if (terminalResponse["receipt"]["merchant"]["shouldPrint"].ToString() == "True")
-                    {
-                        _receipt = terminalResponse["receipt"]["merchant"]["plain"].ToString();
-                        _groupboxReceipt.Enabled = true;
-                    }
-                }
-            }
-
-        }
-
-        private async void hentKvitteringForSisteBetalingFraTerminalToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            var utils = new Utils();
-
-            _groupboxReceipt.Enabled = false;
-
-            TerminalClient terminalClient = new TerminalClient(_config);
-
-            JObject terminalResponse = await terminalClient.LatestPayment();
-
-            if (terminalResponse != null)
-            {
-                // This fetches the customer receipt of the latest terminal payment, so a receipt
-                // can be recovered after the app has been restarted.
-                if (terminalResponse["receipt"]["customer"]["shouldPrint"].ToString() == "True")
-                {
-                    _receipt = terminalResponse["receipt"]["customer"]["plain"].ToString();
-                    _groupboxReceipt.Enabled = true;
-                }
-            }
-        }
-
-        #region kode for å beregne inkl. beløp og cut fra innskutt beløp
-        private void beregnBeløpInklToolStripMenuItem_Click(
-        object sender,  // the menu item raising the event
-        EventArgs e)    // event parameters
-        {
-            // 1️⃣  Read balance
-            double balance = _currentUser.Balance;
-
-            // 2️⃣  Check for negative balance
-            if (balance >= 0)
-            {
-                MessageBox.Show(
-                    "Saldo er ikke negativ – ingen betaling nødvendig.",
-                    "Ingen gjeld",
-                    MessageBoxButtons.OK,
-                    MessageBoxIcon.Information);
-                return;                       // exit early
-            }
-
-            // 3️⃣  Decide what the user has to pay to reach zero balance
-
-            if (!_config.DoCutCreditcard || _config.CreditcardCut <= 0)
-            {
-                // CUT not active → pay the exact negative amount
-                _textBoxAmount.Text = Math.Abs(balance).ToString("F2", CultureInfo.CurrentCulture);
-            }
-            else
-            {
-                // CUT active → gross-up the amount so that NET == |balance|
-                double cut = _config.CreditcardCut;          // e.g. 1.6 (%)
-                double netAmount   = Math.Abs(balance);            // = -balance
-
-                // This grosses up the amount so that after the fee at payment the net equals the
-                // debt. For example, a balance of -1000 at 1.6 % gives 1000 / 0.984 = 1016.26.
-                // Paying 101626 øre then cuts 1626 øre and leaves exactly 100000.
-                double grossAmount = netAmount / (1.0 - cut / 100.0);
-
-                // Round to two decimals exactly like a POS terminal
-                _textBoxAmount.Text = Math.Round(grossAmount, 2)
-                                        .ToString("F2", CultureInfo.CurrentCulture);
-                MessageBox.Show(
-                    $"For å nullstille saldo på {netAmount:F2} kr med {_config.CreditcardCut:F2}% gebyr, må du betale {grossAmount:F2} kr.",
-                    "Foreslått beløp",
-                    MessageBoxButtons.OK,
-                    MessageBoxIcon.Information);
-            }
-        }
-
-        private void leggTilGebyrForKredittkortIValgtBeløpToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            if (!_config.DoCutCreditcard || _config.CreditcardCut <= 0)
-            {
-                MessageBox.Show("Kredittkortgebyr er ikke aktivert i konfigurasjonen.",
-                    "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                return;
-            }
-
-            if (double.TryParse(_textBoxAmount.Text.Replace(',', '.'),
-                                NumberStyles.Any, CultureInfo.InvariantCulture,
-                                out double netAmount))
-            {
-                double cut = _config.CreditcardCut;        // eg 1,6
-                // The entered amount is treated as the net that should reach the balance. For
-                // example, 500 at 1.6 % gives 508.13 gross and 8.13 in fee.
-                double grossAmount = netAmount / (1 - cut / 100.0);
-                double feeOnly = grossAmount - netAmount;
-
-                _textBoxAmount.Text = Math.Round(grossAmount, 2)
-                                        .ToString("F2", CultureInfo.CurrentCulture);
-
-                MessageBox.Show(
-                    $"For at {netAmount:F2} kr skal gå til saldo etter {cut:F2}% gebyr,\n" +
-                    $"må du betale {grossAmount:F2} kr (inkl. {feeOnly:F2} kr i gebyr).",
-                    "Kredittkortgebyr lagt til",
-                    MessageBoxButtons.OK,
-                    MessageBoxIcon.Information);
-            }
-            else
-            {
-                MessageBox.Show("Ugyldig beløp i tekstfeltet.", "Feil",
-                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            }
-        }
         #endregion
-
     }
 }
