@@ -108,7 +108,7 @@ internal class Message2 : MessageBase
 	/// <summary>
 	/// Makes NUL bytes in a text payload printable.
 	/// </summary>
-	protected void dd(ref byte[] data, int length)
+	protected void ReplaceNulsWithSpaces(ref byte[] data, int length)
 	{
 		DataConverter.ReplaceByte('\0', ' ', ref data, length);
 	}
@@ -368,12 +368,12 @@ sealed class TextMessage2 : Message2
 	}
 
 	/// <summary>
-	/// dd runs on payload before decoding, and the first four header characters are cut off; a
+	/// NUL bytes in the payload become spaces before decoding, and the first four header characters are cut off; a
 	/// payload shorter than four throws.
 	/// </summary>
-	internal override string ReadText()
+	internal override string GetDisplayText()
 	{
-		this.dd(ref payload, payloadLength);
+		this.ReplaceNulsWithSpaces(ref payload, payloadLength);
 		string text = new string(DataConverter.BytesToChars(payload, payloadLength));
 		text = text.Substring(4);
 		return text;
@@ -406,11 +406,11 @@ sealed class DetailTextMessage : Message2
 	}
 
 	/// <summary>
-	/// Same layout as ReadText: four header characters are dropped after dd runs.
+	/// Same layout as GetDisplayText: four header characters are dropped after the NUL bytes are made spaces.
 	/// </summary>
-	internal override string ReadDetail()
+	internal override string GetPrintText()
 	{
-		this.dd(ref payload, payloadLength);
+		this.ReplaceNulsWithSpaces(ref payload, payloadLength);
 		string text = new string(DataConverter.BytesToChars(payload, payloadLength));
 		text = text.Substring(4);
 		return text;

@@ -36,7 +36,7 @@ internal sealed partial class StateMessage : MessageBase
 	/// Each known state maps to a resource text; any other value throws through
 	/// ErrorText.ThrowError, so the null return is never reached.
 	/// </summary>
-	internal override string Describe()
+	internal override string GetDescription()
 	{
 		string strText = null;
 		switch (GetState())
@@ -128,7 +128,7 @@ internal sealed partial class PaymentRequest : MessageBase
 	/// Maps every RequestKind to a display text; RequestKind.None has its own text, and an unknown
 	/// kind throws instead of returning null.
 	/// </summary>
-	internal override string Describe()
+	internal override string GetDescription()
 	{
 		string strText = null;
 		switch (GetKind())

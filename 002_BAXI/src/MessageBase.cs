@@ -59,24 +59,14 @@ internal partial class MessageBase
         return m_enMID;
     }
 
-    internal ProtocolKind getType()
-    {
-        return GetProtocolKind();
-    }
-
     internal MessageKind GetMessageType()
     {
         return messageType;
     }
 
-    internal virtual string Describe()
-    {
-        return GetType().Name;
-    }
-
     internal virtual string GetDescription()
     {
-        return Describe();
+        return GetType().Name;
     }
 
     internal virtual string GetKind()
@@ -89,53 +79,32 @@ internal partial class MessageBase
         return null;
     }
 
-    internal string GetLogText()
-    {
-        return GetText();
-    }
-
     internal virtual string ReadCode() { return null; }
-    internal virtual string ReadText() { return null; }
-    internal virtual string ReadDetail() { return null; }
+    internal virtual string GetDisplayText() { return null; }
+    internal virtual string GetPrintText() { return null; }
     internal virtual string GetPayloadText() { return null; }
     internal virtual string GetData(byte[] tag) { return null; }
     internal virtual byte[] GetAllTLDTags() { return null; }
 
     // Local-mode result fields; only DisplayFrame carries them.
-    internal virtual int ReadSecondaryCode() { return 0; }
-    internal virtual int GetResultCode() { return 0; }
-    internal virtual int ParseCountField() { return 0; }
-    internal virtual int GetEntryMode() { return -1; }
-    internal virtual int ParseAmountField() { return 0; }
-    internal virtual string GetFullText() { return ""; }
-    internal virtual string GetFirstField() { return ""; }
-    internal virtual string GetThirdField() { return ""; }
-    internal virtual string GetFourthField() { return ""; }
-    internal virtual string GetFifthField() { return ""; }
-    internal virtual string GetEmptyText() { return ""; }
-
-    // The names ReceiveLoop reads them by.
-    internal string GetDisplayText() { return ReadText(); }
-    internal string GetPrintText() { return ReadDetail(); }
-    internal string GetRespXml() { return ReadCode(); }
-    internal int GetResult() { return GetResultCode(); }
-    internal int GetAccUpdate() { return ReadSecondaryCode(); }
-    internal int GetIssuerId() { return ParseCountField(); }
-    internal int GetVerifMethod() { return GetEntryMode(); }
-    internal int GetAmount() { return ParseAmountField(); }
-    internal string GetResultData() { return GetFullText(); }
-    internal string GetDate() { return GetFirstField(); }
-    internal string GetTime() { return GetThirdField(); }
-    internal string GetSessionNo() { return GetFifthField(); }
-    internal string GetInvoiceNo() { return GetFourthField(); }
-    internal string GetAuth() { return GetEmptyText(); }
+    internal virtual int GetAccUpdate() { return 0; }
+    internal virtual int GetResult() { return 0; }
+    internal virtual int GetIssuerId() { return 0; }
+    internal virtual int GetVerifMethod() { return -1; }
+    internal virtual int GetAmount() { return 0; }
+    internal virtual string GetResultData() { return ""; }
+    internal virtual string GetCardData() { return ""; }
+    internal virtual string GetTime() { return ""; }
+    internal virtual string GetInvoiceNo() { return ""; }
+    internal virtual string GetSessionNo() { return ""; }
+    internal virtual string GetAuth() { return ""; }
 }
 
 internal sealed partial class StateMessage
 {
     /// <summary>
     /// A request's outcome, named by the session, by BaxiCtrl (with its reject codes) and by
-    /// Describe.
+    /// GetDescription.
     /// </summary>
     internal enum MessageState
     {
@@ -158,9 +127,9 @@ internal sealed partial class StateMessage
 internal sealed partial class PaymentRequest
 {
     /// <summary>
-    /// What a request asks the terminal to do, named by BaxiCtrl, by the session and by Describe.
-    /// An administration (merchant id and sequence) goes out as ParamsFrame and a transfer (the
-    /// amount fields) as ReceiptMessage.
+    /// What a request asks the terminal to do, named by BaxiCtrl, by the session and by
+    /// GetDescription. An administration (merchant id and sequence) goes out as ParamsFrame and a
+    /// transfer (the amount fields) as ReceiptMessage.
     /// </summary>
     internal enum RequestKind
     {

@@ -102,7 +102,7 @@ internal sealed class SerialSession
             while (true)
             {
                 router.Receive(Channel.READ_WRITE_SERVICE_DESTINATION, ref message, Timeout.Infinite);
-                switch (message.getType())
+                switch (message.GetProtocolKind())
                 {
                     case MessageBase.ProtocolKind.RESPONSE:
                         PayloadFrame response = (PayloadFrame)message;

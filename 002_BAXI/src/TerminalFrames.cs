@@ -314,7 +314,7 @@ internal sealed partial class DisplayFrame : Message2 {
 		this.tag = 68;
 	}
 
-	internal override int ReadSecondaryCode() {
+	internal override int GetAccUpdate() {
 		return (int)this.payload[2];
 	}
 
@@ -322,11 +322,11 @@ internal sealed partial class DisplayFrame : Message2 {
 	/// Aborted maps to 99 and entry mode 3 to 3; otherwise byte 1 and then byte 2 decide. Byte 2
 	/// value 48 gives 1, value 33 gives 2, and any other value gives 0.
 	/// </summary>
-	internal override int GetResultCode() {
+	internal override int GetResult() {
 		int result = 0;
 		if (this.Kind == DisplayFrame.DisplayKind.Aborted) {
 			result = 99;
-		} else if (3 == this.GetEntryMode()) {
+		} else if (3 == this.GetVerifMethod()) {
 			result = 3;
 		} else if (this.payload[1] != 32) {
 			result = 2;
@@ -352,7 +352,7 @@ internal sealed partial class DisplayFrame : Message2 {
 		return result;
 	}
 
-	internal override int ParseCountField() {
+	internal override int GetIssuerId() {
 		int result = 0;
 		// Reads a two-digit number at positions 3 and 4 and returns 0 when the text is short, a
 		// separator is in the way, or parsing fails.
@@ -366,19 +366,19 @@ internal sealed partial class DisplayFrame : Message2 {
 		return result;
 	}
 
-	internal override string GetFullText() {
+	internal override string GetResultData() {
 		return this.Text;
 	}
 
-	internal override string GetFirstField() {
+	internal override string GetCardData() {
 		return this.GetField(1);
 	}
 
-	internal override string GetEmptyText() {
+	internal override string GetAuth() {
 		return string.Empty;
 	}
 
-	internal override int GetEntryMode() {
+	internal override int GetVerifMethod() {
 		int result = -1;
 		string text = this.GetField(2);
 		if (text != null) {
@@ -395,19 +395,19 @@ internal sealed partial class DisplayFrame : Message2 {
 		return result;
 	}
 
-	internal override string GetThirdField() {
+	internal override string GetTime() {
 		return this.GetField(3);
 	}
 
-	internal override string GetFifthField() {
+	internal override string GetSessionNo() {
 		return this.GetField(4);
 	}
 
-	internal override string GetFourthField() {
+	internal override string GetInvoiceNo() {
 		return this.GetField(5);
 	}
 
-	internal override int ParseAmountField() {
+	internal override int GetAmount() {
 		int result = 0;
 		// A missing or non-numeric amount field gives 0.
 		if (this.GetField(6).Length > 0) {

@@ -774,7 +774,7 @@ internal sealed partial class TerminalSession {
 					this.HandleControl((ControlMessage)message);
 					break;
 				case MessageBase.ProtocolKind.Log:
-					this.logger.Write(message.GetLogText() ?? string.Empty, false);
+					this.logger.Write(message.GetText() ?? string.Empty, false);
 					break;
 				default:
 					ErrorText.ThrowError(ResourceStrings.GetString(-951409760));

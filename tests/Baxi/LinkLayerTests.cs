@@ -91,7 +91,7 @@ namespace QuasaRix.Tests.Baxi
             _router.Receive(Channel.Session, ref message, 2000);
 
             Assert.IsType<BoolStatusMessage>(message);
-            Assert.Equal("00", message.GetRespXml());
+            Assert.Equal("00", message.ReadCode());
         }
 
         [Fact]

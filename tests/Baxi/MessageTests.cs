@@ -86,7 +86,7 @@ namespace QuasaRix.Tests.Baxi
             Assert.Equal(7, frame.GetIssuerId());
             Assert.Equal(-1, frame.GetVerifMethod());
             Assert.Equal(15050, frame.GetAmount());
-            Assert.Equal("************1234", frame.GetDate());
+            Assert.Equal("************1234", frame.GetCardData());
             Assert.Equal("20261214120000", frame.GetTime());
             Assert.Equal("017", frame.GetSessionNo());
             Assert.Equal("000123", frame.GetInvoiceNo());

@@ -1345,7 +1345,7 @@ namespace FENSAREX.BAXI
                                                 reply.GetIssuerId(),
                                                 reply.GetVerifMethod(),
                                                 reply.GetAmount(),
-                                                reply.GetDate(),
+                                                reply.GetCardData(),
                                                 reply.GetTime(),
                                                 reply.GetSessionNo(),
                                                 reply.GetInvoiceNo(),
@@ -1373,7 +1373,7 @@ namespace FENSAREX.BAXI
                                     // A NullReferenceException is swallowed without notice.
                                     // Because this also covers exceptions thrown inside user
                                     // handlers, those are silently lost.
-                                    Fire_OnStdRsp(reply.GetRespXml());
+                                    Fire_OnStdRsp(reply.ReadCode());
                                 }
                                 catch(NullReferenceException)
                                 {
