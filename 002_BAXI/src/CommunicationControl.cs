@@ -14,9 +14,8 @@ internal sealed partial class ConnectionInfo
     private int m_tcpPort;
     internal ConnectionInfo(int tcpPort, string strIpAddress)
     {
-        // The address text is passed through ch before it is stored; the endpoint and socket stay
-        // null until a connection is made.
-        m_ipAddress = ch(strIpAddress);
+        // The endpoint and socket stay null until a connection is made.
+        m_ipAddress = ParseAddress(strIpAddress);
         m_tcpPort = tcpPort;
 
         m_endPointLocal = null;

@@ -10,7 +10,7 @@ internal sealed partial class ConnectionInfo
     /// <summary>
     /// The host address, or null when the text is no IP address (connect then fails).
     /// </summary>
-    private static IPAddress ch(string strIpAddress)
+    private static IPAddress ParseAddress(string strIpAddress)
     {
         IPAddress address;
         IPAddress.TryParse(strIpAddress, out address);

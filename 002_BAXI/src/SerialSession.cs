@@ -3,41 +3,40 @@ using System.Text;
 using System.Threading;
 
 /// <summary>
-/// Runs the serial link for one router. It writes queued frames to the port and posts each reply or
-/// failure back to the POS model channel.
+/// Runs the TCP link to the terminal's host for one router. It writes queued host data to the host
+/// and posts each reply or failure back to the session channel.
 /// </summary>
 internal sealed class SerialSession
 {
     private MessageRouter router;
-    private ConnectionInfo mySerialPort;
-    private int readBufferSize;
+    private ConnectionInfo hostLink;
+    private int timeout;
     private byte[] buffer;
 
     public SerialSession(MessageRouter aRouter)
     {
-        // Replies are read into this fixed 2048-byte buffer, so readBufferSize should not be
-        // larger than that.
+        // Replies are read into this fixed 2048-byte buffer.
         this.buffer = new byte[2048];
         ////This class have to use specified router for communication with other parts of application
         this.router = aRouter;
     }
 
-    internal void Open(int aBaudRate, string aPortName, int aReadBufferSize)
+    internal void Open(int aHostPort, string aHostAddress, int aTimeout)
     {
-        this.readBufferSize = aReadBufferSize;
-        this.mySerialPort = new ConnectionInfo(aBaudRate, aPortName);
+        this.timeout = aTimeout;
+        this.hostLink = new ConnectionInfo(aHostPort, aHostAddress);
     }
 
     ////Disconnect port connection
     internal void Close()
     {
-        if (this.mySerialPort != null)
+        if (this.hostLink != null)
         {
-            this.mySerialPort.disconnect();
+            this.hostLink.disconnect();
         }
     }
 
-    private void sendResultToUI(ControlMessage.ControlCode aResult)
+    private void sendResultToSession(ControlMessage.ControlCode aResult)
     {
         ControlMessage controlMessage = new ControlMessage(aResult, MessageBase.MessageKind.TRANSACTION_RESULTS_FROM_PORT);
         router.Enqueue(Channel.POS_MODEL_DESTINATION, controlMessage);
@@ -47,38 +46,38 @@ internal sealed class SerialSession
     /// Connects on demand before writing. The write counts as done only if every payload byte was
     /// written. Any other outcome is reported to the UI and returns false, so no read follows.
     /// </summary>
-    private bool checkSerialPort(PayloadFrame aFrame)
+    private bool writeToHost(PayloadFrame aFrame)
     {
-        bool connected = this.mySerialPort.isConnected();
+        bool connected = this.hostLink.isConnected();
         bool written = false;
         if (!connected)
         {
-            connected = this.mySerialPort.connect();
+            connected = this.hostLink.connect();
         }
         if (connected)
         {
-            int bytesWritten = this.mySerialPort.write(aFrame.GetPayload(), readBufferSize);
+            int bytesWritten = this.hostLink.write(aFrame.GetPayload(), timeout);
             if (bytesWritten == aFrame.GetPayload().Length)
             {
                 written = true;
             }
             else
             {
-                this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_WRITE_FAILED);
+                this.sendResultToSession(ControlMessage.ControlCode.SERIAL_PORT_WRITE_FAILED);
             }
         }
         else
         {
-            this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_NOT_OPEN);
+            this.sendResultToSession(ControlMessage.ControlCode.SERIAL_PORT_NOT_OPEN);
         }
         return written;
     }
 
-    private void readPointFromPort()
+    private void readFromHost()
     {
         // A zero or negative count is reported as a read timeout. A positive count is copied into
         // a new frame trimmed to exactly readBytes bytes.
-        int readBytes = this.mySerialPort.read(ref buffer, readBufferSize);
+        int readBytes = this.hostLink.read(ref buffer, timeout);
         if (readBytes > 0)
         {
             PayloadFrame response = new PayloadFrame(MessageBase.ProtocolKind.RESPONSE);
@@ -87,7 +86,7 @@ internal sealed class SerialSession
             router.Enqueue(Channel.POS_MODEL_DESTINATION, response);
             return;
         }
-        this.sendResultToUI(ControlMessage.ControlCode.SERIAL_PORT_READ_TIMEOUT);
+        this.sendResultToSession(ControlMessage.ControlCode.SERIAL_PORT_READ_TIMEOUT);
     }
 
     /// <summary>
@@ -106,16 +105,16 @@ internal sealed class SerialSession
                 {
                     case MessageBase.ProtocolKind.RESPONSE:
                         PayloadFrame response = (PayloadFrame)message;
-                        if (this.checkSerialPort(response))
+                        if (this.writeToHost(response))
                         {
-                            this.readPointFromPort();
+                            this.readFromHost();
                         }
                         break;
                     case MessageBase.ProtocolKind.PORT_CONTROL_MESSAGE:
                         ControlMessage portControlMessage = (ControlMessage)message;
                         if (portControlMessage.GetKind() == ControlMessage.ControlCode.CLOSE_CONNECTION)
                         {
-                            this.mySerialPort.disconnect();
+                            this.hostLink.disconnect();
                         }
                         break;
                     default:
