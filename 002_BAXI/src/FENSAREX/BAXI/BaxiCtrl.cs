@@ -16,43 +16,42 @@ namespace FENSAREX.BAXI
     public class BaxiCtrl : System.MarshalByRefObject, IDisposable
     {
         // High level Controller objects
-        private MessageRouter               mxController;
+        private MessageRouter               mxRouter;
         /// <summary>
         /// The host link session. Open starts it on the host address and port; Close shuts it down.
         /// </summary>
-        private SerialSession               mxIP;
+        private SerialSession               mxHostSession;
         /// <summary>
         /// Non-null only between Create_Resources and Cancel_Threads, so Ready() uses it as the
         /// marker that resources exist.
         /// </summary>
-        private TerminalSession             mxRespHandler;
-        private FrameProtocol               mxParser;
+        private TerminalSession             mxSession;
+        private FrameProtocol               mxProtocol;
 
         // Thread instances
-        private Thread              mxApiThread;
+        private Thread              mxHostThread;
         /// <summary>
         /// Runs the frame protocol's receive loop.
         /// </summary>
-        private Thread              mxUserThread;
+        private Thread              mxProtocolThread;
 
         /// <summary>
-        /// Runs the terminal session's receive loop, even though the field name suggests the
-        /// parser.
+        /// Runs the terminal session's receive loop.
         /// </summary>
-        private Thread              mxParserThread;
+        private Thread              mxSessionThread;
         /// <summary>
         /// Runs ReceiveLoop, which turns router messages into user events.
         /// </summary>
-        private Thread              mxAppThread;
+        private Thread              mxReceiveThread;
 
         // Miscellaneous objects
-        private TransportBase               mxPortController;
+        private TransportBase               mxTransport;
         private SettingsValidator           mxValidator;
         /// <summary>
-        /// Logger used by ReceiveLoop without a null check. Cancel_Threads clears it before
-        /// aborting the threads, so a message handled in that window can throw.
+        /// Logger used by ReceiveLoop without a null check. Cancel_Threads drops it only after the
+        /// threads are aborted.
         /// </summary>
-        private TraceLogger                 mxConfig;
+        private TraceLogger                 mxLogger;
         
         // Exposed properties
         internal string                     assemblyVersion;
@@ -112,17 +111,17 @@ namespace FENSAREX.BAXI
         {
             // Every reference starts null, so Ready() reports false until Open has created the
             // resources.
-            mxController = null;
-            mxIP = null;
-            mxRespHandler = null; 
-            mxParser = null;
-            mxApiThread = null;
-            mxUserThread = null;
-            mxParserThread = null;
-            mxAppThread = null;
-            mxPortController = null;
+            mxRouter = null;
+            mxHostSession = null;
+            mxSession = null; 
+            mxProtocol = null;
+            mxHostThread = null;
+            mxProtocolThread = null;
+            mxSessionThread = null;
+            mxReceiveThread = null;
+            mxTransport = null;
             mxValidator = null;
-            mxConfig = null;
+            mxLogger = null;
 
             Init_vars();
         }
@@ -603,12 +602,12 @@ namespace FENSAREX.BAXI
 
             // Only one response may be pending on the sync channel; a backlog means an earlier
             // reply was never consumed.
-            if(mxController.GetCount(Channel.ETX_SYNC_OBJ) > 1)
+            if(mxRouter.GetCount(Channel.ETX_SYNC_OBJ) > 1)
                 ErrorText.ThrowError("DBG1: ERROR WaitForSingleObject");
 
             // Waits up to 2000 ms. The reply is dereferenced straight after, so if Receive leaves
             // it null on timeout this throws NullReferenceException.
-            mxController.Receive(Channel.ETX_SYNC_OBJ, ref reply, 2000);
+            mxRouter.Receive(Channel.ETX_SYNC_OBJ, ref reply, 2000);
 
             MessageBase.ProtocolKind kind = reply.GetProtocolKind();
             if(kind == MessageBase.ProtocolKind.Error)
@@ -634,7 +633,7 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         private bool Ready()
         {
-            if(mxRespHandler == null)
+            if(mxSession == null)
                 return false;
             else
                 return true;
@@ -645,33 +644,33 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         private void Create_Resources()
         {
-            if(mxController == null)
-                mxController = new MessageRouter();
+            if(mxRouter == null)
+                mxRouter = new MessageRouter();
 
-            if(mxPortController == null)
-                mxPortController = new SerialTransport(mxController);
+            if(mxTransport == null)
+                mxTransport = new SerialTransport(mxRouter);
 
-            if(mxConfig == null)
-                mxConfig = new TraceLogger(this);
+            if(mxLogger == null)
+                mxLogger = new TraceLogger(this);
 
             if(mxValidator == null)
                 mxValidator = new SettingsValidator(this);
 
-            if(mxRespHandler == null)
-                mxRespHandler = new TerminalSession(this, mxController, mxConfig);
+            if(mxSession == null)
+                mxSession = new TerminalSession(this, mxRouter, mxLogger);
 
-            if(mxParser == null)
-                mxParser = new FrameProtocol(mxController, mxPortController);
+            if(mxProtocol == null)
+                mxProtocol = new FrameProtocol(mxRouter, mxTransport);
 
-            if(mxIP == null)
-                mxIP = new SerialSession(mxController);
+            if(mxHostSession == null)
+                mxHostSession = new SerialSession(mxRouter);
      
             // Threads start only after every object they run exists. Create_Thread skips any
             // thread already running, so calling this again is harmless.
-            Create_Thread(ref mxParserThread, new ThreadStart(mxRespHandler.RunReceiveLoop));
-            Create_Thread(ref mxAppThread, new ThreadStart(ReceiveLoop));
-            Create_Thread(ref mxApiThread, new ThreadStart(mxIP.ProcessLoop));
-            Create_Thread(ref mxUserThread, new ThreadStart(mxParser.RunReceiveLoop));
+            Create_Thread(ref mxSessionThread, new ThreadStart(mxSession.RunReceiveLoop));
+            Create_Thread(ref mxReceiveThread, new ThreadStart(ReceiveLoop));
+            Create_Thread(ref mxHostThread, new ThreadStart(mxHostSession.ProcessLoop));
+            Create_Thread(ref mxProtocolThread, new ThreadStart(mxProtocol.RunReceiveLoop));
         }
 
 
@@ -680,30 +679,30 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         private void Cancel_Threads()
         {
-            if(mxConfig != null)
+            if(mxLogger != null)
             {
                 // The logger and port go first so the loops lose their transport before they are
                 // aborted.
-                mxConfig.Reset();
+                mxLogger.Reset();
             }
           
             // Disconnect serial port if not closed before..
-            if(mxPortController != null)
+            if(mxTransport != null)
             {
-                mxPortController.Dispose();
-                mxPortController = null;
+                mxTransport.Dispose();
+                mxTransport = null;
             }
 
-            Destroy_Thread(ref mxParserThread);
-            Destroy_Thread(ref mxAppThread);
-            Destroy_Thread(ref mxUserThread);
-            Destroy_Thread(ref mxApiThread);
+            Destroy_Thread(ref mxSessionThread);
+            Destroy_Thread(ref mxReceiveThread);
+            Destroy_Thread(ref mxProtocolThread);
+            Destroy_Thread(ref mxHostThread);
             // Dropped only now: a loop still running writes to the reset logger, which ignores it.
-            mxConfig = null;
+            mxLogger = null;
          
-            mxRespHandler = null;
-            mxParser = null;
-            mxIP = null;
+            mxSession = null;
+            mxProtocol = null;
+            mxHostSession = null;
         }
     
 
@@ -747,8 +746,8 @@ namespace FENSAREX.BAXI
             // Error_info only logs and records the code for MethodRejectCode and MethodRejectInfo;
             // unlike Report_Error, it raises no event.
             string msg = @"[" + errorCode.ToString() + "] - " + ResponseCodeText.Lookup(errorCode);
-            if(mxConfig != null)
-                mxConfig.Write(msg, false);
+            if(mxLogger != null)
+                mxLogger.Write(msg, false);
             methodRejectCode = errorCode;
             methodRejectInfo = ResponseCodeText.Lookup(errorCode);
         }
@@ -761,8 +760,8 @@ namespace FENSAREX.BAXI
         {
             string msg = @"[" + errorCode.ToString() + "] - " + ErrorText.GetMessageText(errorCode);
 
-            if(mxConfig != null)
-                mxConfig.Write(msg, false);
+            if(mxLogger != null)
+                mxLogger.Write(msg, false);
 
             // One error reaches the user three times, as display text, print text and OnError, so
             // a handler listening to all three sees it three times.
@@ -777,11 +776,11 @@ namespace FENSAREX.BAXI
         //------------------------------------------
         private void Debug_Log(string Text)
         {
-            if(mxConfig != null)
+            if(mxLogger != null)
             {
-                mxConfig.Write(ResourceStrings.GetString(-951404457), false);
-                mxConfig.Write(Text, false);
-                mxConfig.Write(ResourceStrings.GetString(-951404457), false);
+                mxLogger.Write(ResourceStrings.GetString(-951404457), false);
+                mxLogger.Write(Text, false);
+                mxLogger.Write(ResourceStrings.GetString(-951404457), false);
             }
         }
      
@@ -840,7 +839,7 @@ namespace FENSAREX.BAXI
             //------------------------------------------
             StateMessage.MessageState retVal;
             PaymentRequest optionXml = new PaymentRequest(PaymentRequest.RequestKind.OPT);
-            mxController.Enqueue(Channel.BXI_XML_SYNC_OBJ, optionXml);
+            mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, optionXml);
             
 
             // The options request has to be answered before settings load, because LoadSettings
@@ -880,9 +879,9 @@ namespace FENSAREX.BAXI
             {
                 // Logging is configured only after validation, so earlier failures are recorded
                 // only when a logger is already configured.
-                if(mxConfig.Configure(traceLevel, logFilePath, logFilePrefix) == true)
+                if(mxLogger.Configure(traceLevel, logFilePath, logFilePrefix) == true)
                 {
-                    mxConfig.Write("NET-CTRL initialized", true);
+                    mxLogger.Write("NET-CTRL initialized", true);
                     Debug_Log(ResourceStrings.GetString(-951404389));
                 }
                 else
@@ -900,12 +899,12 @@ namespace FENSAREX.BAXI
             {
                 // The host link opens before the serial port is checked. If the port then fails,
                 // the host session stays open until Close.
-                mxIP.Open(hostPort, hostIpAddress, 60000);
+                mxHostSession.Open(hostPort, hostIpAddress, 60000);
 
-                if(mxPortController.Initialize(comPort, baudRate, deviceString) == true)
+                if(mxTransport.Initialize(comPort, baudRate, deviceString) == true)
                 {
                     // Start the low-level transport
-                    mxPortController.Start();
+                    mxTransport.Start();
                 }
                 else
                 {
@@ -922,7 +921,7 @@ namespace FENSAREX.BAXI
                     // The create request goes out only after the low-level transport has started,
                     // since the terminal has to be reachable.
                     PaymentRequest createXml = new PaymentRequest(PaymentRequest.RequestKind.CRE);
-                    mxController.Enqueue(Channel.BXI_XML_SYNC_OBJ, createXml);
+                    mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, createXml);
 
                     retVal = WaitForApiResponse();
                     if(retVal != StateMessage.MessageState.ERR_NONE)
@@ -953,8 +952,8 @@ namespace FENSAREX.BAXI
                 Debug_Log(ResourceStrings.GetString(-951404370));
                 // The port is marked active before the close request, so the close can still be
                 // sent over it.
-                mxPortController.SetActive(true);
-                mxIP.Close();
+                mxTransport.SetActive(true);
+                mxHostSession.Close();
 
                 // Close API level
                 PaymentRequest destroyXml = new PaymentRequest(PaymentRequest.RequestKind.CLO);
@@ -982,7 +981,7 @@ namespace FENSAREX.BAXI
             int           result         = 0;            // Default error
 
             // Write request to application layer
-            mxController.Enqueue(Channel.BXI_XML_SYNC_OBJ, api_command);
+            mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, api_command);
 
             // Wait for an incoming response from NetBaxiApi
             returningValue = WaitForApiResponse();
@@ -1288,7 +1287,7 @@ namespace FENSAREX.BAXI
                 while(true)
                 {
                     // Wait for messages from NetBaxiApi low level thread
-                    mxController.Receive(Channel.COM_SYNC_OBJ, ref reply, -1);
+                    mxRouter.Receive(Channel.COM_SYNC_OBJ, ref reply, -1);
 
                     switch (reply.GetMessageType())
                     {
@@ -1302,9 +1301,9 @@ namespace FENSAREX.BAXI
                                 // message arrives.
                                 terminalDeviceDataTld = reply.GetAllTLDTags();
                             
-                                mxConfig.Write(new StringBuilder(@"App Init OK with TID:").Append(terminalId).ToString(), false);
-                                mxConfig.Write(new StringBuilder(@"App Init OK with Version:").Append(termSwVersion).ToString(), false);
-                                mxConfig.Write(new StringBuilder(@"...and TLD:")
+                                mxLogger.Write(new StringBuilder(@"App Init OK with TID:").Append(terminalId).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"App Init OK with Version:").Append(termSwVersion).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"...and TLD:")
                                                                     .Append(reply.GetData(FrameCodec.Tag1005))
                                                                     .ToString(), false);
                             }
@@ -1326,7 +1325,7 @@ namespace FENSAREX.BAXI
 
                         case MessageBase.MessageKind.APP_REPORT_TEXT:          // core is reporting on-going activity
                             {
-                                mxConfig.Write(reply.GetPrintText(), false);
+                                mxLogger.Write(reply.GetPrintText(), false);
                                 // User event
                                 Fire_OnPrintText(reply.GetPrintText());
                             }
@@ -1335,10 +1334,10 @@ namespace FENSAREX.BAXI
                         case MessageBase.MessageKind.APP_LOCAL_MODE:          // matching completed locally
                             {
                                 // User event
-                                mxConfig.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetResult().ToString()).ToString(), false);
-                                mxConfig.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetIssuerId().ToString()).ToString(), false);
-                                mxConfig.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetVerifMethod().ToString()).ToString(), false);
-                                mxConfig.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetResultData().ToString()).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetResult().ToString()).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetIssuerId().ToString()).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetVerifMethod().ToString()).ToString(), false);
+                                mxLogger.Write(new StringBuilder(@"BXI_APP_LOCAL_MODE::").Append(reply.GetResultData().ToString()).ToString(), false);
 
                                 Fire_OnLocalMode(reply.GetResult(),
                                                 reply.GetAccUpdate(),
