@@ -1,24 +1,13 @@
 /// <summary>
-/// Names of the router's five queues. The code names each queue in more than one vocabulary, so
-/// several names share one value.
+/// Names of the router's five queues.
 /// </summary>
 internal enum Channel
 {
-    _rx,
-    Session = _rx,
-    BXI_XML_SYNC_OBJ = _rx,
-    POS_MODEL_DESTINATION = _rx,
-    _tx,
-    Terminal = _tx,
-    _repeat,
-    Client = _repeat,
-    COM_SYNC_OBJ = _repeat,
-    _from_light,
-    Reply = _from_light,
-    ETX_SYNC_OBJ = _from_light,
-    _from_magcode_unit,
-    Host = _from_magcode_unit,
-    READ_WRITE_SERVICE_DESTINATION = _from_magcode_unit
+    Session,
+    Terminal,
+    Client,
+    Reply,
+    Host
 }
 
 /// <summary>

@@ -120,11 +120,11 @@ sealed class RawPayloadMessage : Message2
 	/// The bytes are copied, so the caller may reuse pData afterwards; length must not exceed
 	/// pData.Length.
 	/// </summary>
-	public RawPayloadMessage(byte[] pData, int length) : base(ProtocolKind.Message)
+	public RawPayloadMessage(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		payloadLength = length;
 		payload = new byte[payloadLength];
-		messageType = MessageKind.Raw;
+		messageType = MessageKind.APP_INIT_OK;
 		tag = (byte)'c';
 		Array.Copy(pData, 0, payload, 0, payloadLength);
 	}
@@ -132,7 +132,7 @@ sealed class RawPayloadMessage : Message2
 
 sealed class ResponseMessage : Message2
 {
-	public ResponseMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Message)
+	public ResponseMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Frame)
 	{
 		request = paymentRequest;
 		tag = (byte)'R';
@@ -156,7 +156,7 @@ sealed class ResultMessage : Message2
 	#region "Instance variables.."
 	private int m_iValue;
 	#endregion
-	internal ResultMessage(byte[] pData, int length) : base(ProtocolKind.Message)
+	internal ResultMessage(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		// A four byte frame holds a three digit ASCII number in bytes 1 to 3, e.g. "C123" gives
 		// 123; any other length falls back to 60.
@@ -182,7 +182,7 @@ sealed class ResultMessage : Message2
 
 sealed class AckMessage : Message2
 {
-	internal AckMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Message)
+	internal AckMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Frame)
 	{
 		request = paymentRequest;
 		tag = 0xAA;
@@ -204,7 +204,7 @@ sealed class AckMessage : Message2
 
 sealed class ReceiptMessage : Message2
 {
-	public ReceiptMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Message)
+	public ReceiptMessage(PaymentRequest paymentRequest) : base(ProtocolKind.Frame)
 	{
 		request = paymentRequest;
 		tag = (byte)'Q';
@@ -293,18 +293,18 @@ sealed class BoolStatusMessage : Message2
 	#region "Instance variables.."
 	private bool m_bState;
 	#endregion
-	public BoolStatusMessage(byte[] pData, int length) : base(ProtocolKind.Message)
+	public BoolStatusMessage(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		payloadLength = length;
 		payload = new byte[payloadLength];
-		messageType = MessageKind.Status;
+		messageType = MessageKind.APP_STD_RSP;
 		tag = (byte)'[';
 		Array.Copy(pData, 0, payload, 0, payloadLength);
 	}
 
-	public BoolStatusMessage(bool started) : base(ProtocolKind.Message)
+	public BoolStatusMessage(bool started) : base(ProtocolKind.Frame)
 	{
-		messageType = MessageKind.Status;
+		messageType = MessageKind.APP_STD_RSP;
 		tag = (byte)'[';
 		m_bState = started;
 	}
@@ -343,16 +343,16 @@ sealed class BoolStatusMessage : Message2
 
 sealed class TextMessage2 : Message2
 {
-	internal TextMessage2(byte[] pData, int length) : base(ProtocolKind.Message)
+	internal TextMessage2(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		payloadLength = length;
 		payload = new byte[payloadLength];
-		messageType = MessageKind.Text;
+		messageType = MessageKind.APP_DISPLAY_TEXT;
 		tag = (byte)'A';
 		Array.Copy(pData, 0, payload, 0, payloadLength);
 	}
 
-	internal TextMessage2(string text) : base(ProtocolKind.Message)
+	internal TextMessage2(string text) : base(ProtocolKind.Frame)
 	{
 		// The payload is a four character header followed by the text, so the text starts at
 		// offset 4.
@@ -363,7 +363,7 @@ sealed class TextMessage2 : Message2
 		payload[2] = (byte) '0';        // 0
 		payload[3] = (byte) '0';        // 0
 		Array.Copy(DataConverter.CharsToBytes(text.ToCharArray(), text.Length), 0, payload, 4, text.Length); 
-		messageType = MessageKind.Text;
+		messageType = MessageKind.APP_DISPLAY_TEXT;
 		tag = (byte) 'A';
 	}
 
@@ -382,16 +382,16 @@ sealed class TextMessage2 : Message2
 
 sealed class DetailTextMessage : Message2
 {
-	public DetailTextMessage(byte[] pData, int length) : base(ProtocolKind.Message)
+	public DetailTextMessage(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		payloadLength = length;
 		payload = new byte[payloadLength];
-		messageType = MessageKind.Detail;
+		messageType = MessageKind.APP_REPORT_TEXT;
 		tag = (byte)'B';
 		Array.Copy(pData, 0, payload, 0, payloadLength);
 	}
 
-	internal DetailTextMessage(string text) : base(ProtocolKind.Message)
+	internal DetailTextMessage(string text) : base(ProtocolKind.Frame)
 	{
 		payloadLength = 4 + text.Length;    // 4 Bytes commandinfo -+ textlength
 		payload = new byte[payloadLength];
@@ -401,7 +401,7 @@ sealed class DetailTextMessage : Message2
 		// The detail header is "B", two spaces and '*', unlike the "A000" header of text frames.
 		payload[3] = (byte) '*';        // *
 		Array.Copy(DataConverter.CharsToBytes(text.ToCharArray(), text.Length), 0, payload, 4, text.Length);			
-		messageType = MessageKind.Detail;
+		messageType = MessageKind.APP_REPORT_TEXT;
 		tag = (byte) 'B';
 	}
 
@@ -419,7 +419,7 @@ sealed class DetailTextMessage : Message2
 
 sealed class DataMessage : Message2
 {
-	public DataMessage(byte[] pData, int length) : base(ProtocolKind.Message)
+	public DataMessage(byte[] pData, int length) : base(ProtocolKind.Frame)
 	{
 		payloadLength = length;
 		payload = new byte[payloadLength];
@@ -449,7 +449,7 @@ sealed class SummaryMessage : Message2
 	#region "Instance variables.."
 	private ReceiptData m_data;
 	#endregion
-	internal SummaryMessage(ReceiptData data) : base(ProtocolKind.Message)
+	internal SummaryMessage(ReceiptData data) : base(ProtocolKind.Frame)
 	{
 		m_data = data;
 		tag = (byte)'a';

@@ -41,10 +41,10 @@ internal sealed partial class StateMessage : MessageBase
 		string strText = null;
 		switch (GetState())
 		{
-			case MessageState.Idle:
+			case MessageState.Pending:
 				strText = ResourceStrings.GetString(-951403397);
 				break;
-			case MessageState.Ready:
+			case MessageState.Ok:
 				strText = ResourceStrings.GetString(-951403387);
 				break;
 			case MessageState.Busy:
@@ -53,7 +53,7 @@ internal sealed partial class StateMessage : MessageBase
 			case MessageState.Failed:
 				strText = ResourceStrings.GetString(-951403333);
 				break;
-			case MessageState.Closed:
+			case MessageState.NotOpen:
 				strText = ResourceStrings.GetString(-951403323);
 				break;
 			// A new MessageState member needs its own case here, or describing it throws.

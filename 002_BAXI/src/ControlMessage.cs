@@ -5,7 +5,7 @@ internal sealed partial class ControlMessage : Message2
     private ControlCode portControlCode;
 
     internal ControlMessage(ControlCode aPortControlCode, MessageBase.MessageKind aMessageKind)
-        : base(MessageBase.ProtocolKind.PORT_CONTROL_MESSAGE)
+        : base(MessageBase.ProtocolKind.Control)
     {
         this.messageType = aMessageKind;
         this.portControlCode = aPortControlCode;

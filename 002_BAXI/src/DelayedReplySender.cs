@@ -14,12 +14,12 @@ internal sealed class DelayedReplySender
     }
 
     /// <summary>
-    /// Runs on its own thread and posts a fixed status reply to Channel._rx after one second.
+    /// Runs on its own thread and posts a fixed status reply to Channel.Session after one second.
     /// </summary>
     private void SendReplyDelayed ()
     {
         System.Threading.Thread.Sleep(1000);
-        router.Enqueue(Channel._rx, CreateStatusReply());
+        router.Enqueue(Channel.Session, CreateStatusReply());
     }
 
     internal PaymentRequest CreateStatusReply()

@@ -40,9 +40,9 @@ internal sealed partial class FrameProtocol
 
     private void ReportSendFailure()
     {
-        ControlMessage _msg = new ControlMessage(ControlMessage.ControlCode._tx, MessageBase.MessageKind.SendFailed);
+        ControlMessage _msg = new ControlMessage(ControlMessage.ControlCode.ProtocolError, MessageBase.MessageKind.SendFailed);
 
-        router.Enqueue(Channel._rx, _msg);
+        router.Enqueue(Channel.Session, _msg);
 
 
     }
@@ -50,7 +50,7 @@ internal sealed partial class FrameProtocol
     private void ForwardFrame(byte[] _data, int _len)
     {
         Message2 _msg = Message2.Create ( MessageBase.ProtocolKind.Frame, _data, _len);
-        router.Enqueue(Channel._rx, _msg);
+        router.Enqueue(Channel.Session, _msg);
     }
 
     /// <summary>
@@ -374,7 +374,7 @@ internal sealed partial class FrameProtocol
     }
 
     /// <summary>
-    /// Resends up to four times after NAK or timeout. After that a SendFailed goes to Channel._rx
+    /// Resends up to four times after NAK or timeout. After that a SendFailed goes to Channel.Session
     /// and the frame is dropped.
     /// </summary>
     private void repeat()
@@ -474,7 +474,7 @@ internal sealed partial class FrameProtocol
 
     /// <summary>
     /// Single protocol thread that handles incoming bytes, outgoing frames and timeouts from
-    /// Channel._tx. It runs until the thread is aborted.
+    /// Channel.Terminal. It runs until the thread is aborted.
     /// </summary>
     internal void RunReceiveLoop()
     {
@@ -486,7 +486,7 @@ internal sealed partial class FrameProtocol
         {
             while (true)
             {
-                router.Receive(Channel._tx, ref _recMsg, timeOut);
+                router.Receive(Channel.Terminal, ref _recMsg, timeOut);
 
                 switch ( _recMsg.GetProtocolKind ())
                 {

@@ -6,26 +6,18 @@ using System;
 internal partial class MessageBase
 {
     /// <summary>
-    /// What a message is for; it decides the receive loop branch. Several names share one value.
+    /// What a message is for; it decides the receive loop branch.
     /// </summary>
     internal enum ProtocolKind
     {
         Timeout,
-        Eot = Timeout,
-        Error = Timeout,
         RawData,
         Frame,
-        Message = Frame,
-        TerminalMessage = Frame,
-        REQUEST = Frame,
         Request,
         HostData,
-        RESPONSE = HostData,
         Control,
-        PORT_CONTROL_MESSAGE = Control,
         State,
-        Log,
-        Text = Log
+        Log
     }
 
     /// <summary>
@@ -36,22 +28,14 @@ internal partial class MessageBase
         Data,
         SendFailed,
         TRANSACTION_RESULTS_FROM_PORT,
-        Raw,
-        APP_INIT_OK = Raw,
-        Text,
-        APP_DISPLAY_TEXT = Text,
-        Detail,
-        APP_REPORT_TEXT = Detail,
-        Display,
-        APP_LOCAL_MODE = Display,
-        Frame,
-        APP_TLD_DATA = Frame,
-        Status,
-        APP_STD_RSP = Status,
-        TransactionDone,
-        APP_TERMINAL_READY = TransactionDone,
-        Failure,
-        APP_ERROR = Failure
+        APP_INIT_OK,
+        APP_DISPLAY_TEXT,
+        APP_REPORT_TEXT,
+        APP_LOCAL_MODE,
+        APP_TLD_DATA,
+        APP_STD_RSP,
+        APP_TERMINAL_READY,
+        APP_ERROR
     }
 
     internal ProtocolKind GetProtocolKind()
@@ -103,24 +87,15 @@ internal partial class MessageBase
 internal sealed partial class StateMessage
 {
     /// <summary>
-    /// A request's outcome, named by the session, by BaxiCtrl (with its reject codes) and by
-    /// GetDescription.
+    /// A request's outcome.
     /// </summary>
     internal enum MessageState
     {
         Ok,
-        ERR_NONE = Ok,
-        Ready = Ok,
         Failed,
-        ERR_OTHER_ERROR = Failed,
         Busy,
-        ERR_OPER_NOT_ALLOWED = Busy,
         Pending,
-        ERR_RESULT_DATA_NOT_PRESENT = Pending,
-        Idle = Pending,
-        NotOpen,
-        ERR_HW_STATE = NotOpen,
-        Closed = NotOpen
+        NotOpen
     }
 }
 
@@ -191,7 +166,6 @@ internal sealed partial class ControlMessage
         WrongPassword = SERIAL_PORT_READ_TIMEOUT,
         Cancel,
         ProtocolError,
-        _tx = ProtocolError,
         DataError = ProtocolError,
         Timeout,
         NoAnswer = Timeout,

@@ -5,15 +5,15 @@ using System.Collections;
 
 internal sealed class MessageRouter
 {
-    private MessageQueue rxQueue = new MessageQueue();
+    private MessageQueue sessionQueue = new MessageQueue();
 
-    private MessageQueue txQueue = new MessageQueue();
+    private MessageQueue terminalQueue = new MessageQueue();
 
-    private MessageQueue repeatQueue = new MessageQueue();
+    private MessageQueue clientQueue = new MessageQueue();
 
-    private MessageQueue magcodeQueue = new MessageQueue();
+    private MessageQueue hostQueue = new MessageQueue();
 
-    private MessageQueue lightQueue = new MessageQueue();
+    private MessageQueue replyQueue = new MessageQueue();
 
     public MessageRouter() {
     }
@@ -24,11 +24,11 @@ internal sealed class MessageRouter
 
         switch (_name)
         {
-            case Channel._rx: queueObj = rxQueue; break;
-            case Channel._tx: queueObj = txQueue; break;
-            case Channel._repeat: queueObj = repeatQueue; break;
-            case Channel._from_light: queueObj = lightQueue; break;
-            case Channel._from_magcode_unit: queueObj = magcodeQueue; break;
+            case Channel.Session: queueObj = sessionQueue; break;
+            case Channel.Terminal: queueObj = terminalQueue; break;
+            case Channel.Client: queueObj = clientQueue; break;
+            case Channel.Reply: queueObj = replyQueue; break;
+            case Channel.Host: queueObj = hostQueue; break;
             default: ErrorText.ThrowError(ResourceStrings.GetString(-951408846)); break;
         }
 

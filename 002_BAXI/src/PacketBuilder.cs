@@ -17,7 +17,7 @@ internal sealed class PacketBuilder : Message2
     private string strRoc;
 
     internal PacketBuilder(PaymentRequest aRequest)
-        : base(MessageBase.ProtocolKind.REQUEST)
+        : base(MessageBase.ProtocolKind.Frame)
     {
         this.request = aRequest;
         this.tag = 170;

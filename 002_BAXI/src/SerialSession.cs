@@ -39,7 +39,7 @@ internal sealed class SerialSession
     private void sendResultToSession(ControlMessage.ControlCode aResult)
     {
         ControlMessage controlMessage = new ControlMessage(aResult, MessageBase.MessageKind.TRANSACTION_RESULTS_FROM_PORT);
-        router.Enqueue(Channel.POS_MODEL_DESTINATION, controlMessage);
+        router.Enqueue(Channel.Session, controlMessage);
     }
 
     /// <summary>
@@ -80,10 +80,10 @@ internal sealed class SerialSession
         int readBytes = this.hostLink.read(ref buffer, timeout);
         if (readBytes > 0)
         {
-            PayloadFrame response = new PayloadFrame(MessageBase.ProtocolKind.RESPONSE);
+            PayloadFrame response = new PayloadFrame(MessageBase.ProtocolKind.HostData);
             response.SetPayload(new byte[readBytes]);
             System.Array.Copy(buffer, 0, response.GetPayload(), 0, readBytes);
-            router.Enqueue(Channel.POS_MODEL_DESTINATION, response);
+            router.Enqueue(Channel.Session, response);
             return;
         }
         this.sendResultToSession(ControlMessage.ControlCode.SERIAL_PORT_READ_TIMEOUT);
@@ -100,17 +100,17 @@ internal sealed class SerialSession
         {
             while (true)
             {
-                router.Receive(Channel.READ_WRITE_SERVICE_DESTINATION, ref message, Timeout.Infinite);
+                router.Receive(Channel.Host, ref message, Timeout.Infinite);
                 switch (message.GetProtocolKind())
                 {
-                    case MessageBase.ProtocolKind.RESPONSE:
+                    case MessageBase.ProtocolKind.HostData:
                         PayloadFrame response = (PayloadFrame)message;
                         if (this.writeToHost(response))
                         {
                             this.readFromHost();
                         }
                         break;
-                    case MessageBase.ProtocolKind.PORT_CONTROL_MESSAGE:
+                    case MessageBase.ProtocolKind.Control:
                         ControlMessage portControlMessage = (ControlMessage)message;
                         if (portControlMessage.GetKind() == ControlMessage.ControlCode.CLOSE_CONNECTION)
                         {

@@ -8,7 +8,7 @@ using Microsoft.Win32;
 using System.IO.Ports;
 
 /// <summary>
-/// Serial transport. Received bytes are queued raw on Channel._tx for the frame protocol thread.
+/// Serial transport. Received bytes are queued raw on Channel.Terminal for the frame protocol thread.
 /// </summary>
 internal sealed class SerialTransport : TransportBase
 {
@@ -337,7 +337,7 @@ internal sealed class SerialTransport : TransportBase
                 // Read may return fewer bytes than BytesToRead reported; only those are passed on.
                 rev = serialPort.Read(frame.GetPayload(), 0, rev);
                 frame.SetPayload(frame.GetPayload().Take(rev).ToArray());
-                router.Enqueue( Channel._tx, frame);
+                router.Enqueue( Channel.Terminal, frame);
             }
             catch (Exception)
             { }
@@ -368,7 +368,7 @@ internal sealed class SerialTransport : TransportBase
                     frame = new PayloadFrame(MessageBase.ProtocolKind.RawData);
                     frame.SetPayload(new Byte[read]);
                     Array.Copy(temp, frame.GetPayload(), read);
-                    router.Enqueue(Channel._tx, frame);
+                    router.Enqueue(Channel.Terminal, frame);
                 }
             }
             catch (TimeoutException) { }

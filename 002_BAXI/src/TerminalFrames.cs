@@ -4,7 +4,7 @@
 /// a trailing byte 28. Only a merchant id of at most 4 characters fits.
 /// </summary>
 internal sealed class ParamsFrame : Message2 {
-	internal ParamsFrame(PaymentRequest request) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal ParamsFrame(PaymentRequest request) : base(MessageBase.ProtocolKind.Frame) {
 		this.request = request;
 		base.tag = 83;
 	}
@@ -31,31 +31,31 @@ internal sealed class ParamsFrame : Message2 {
 internal sealed class ProtocolFrame : Message2 {
 	private ProtocolFrame.MessageType frameType;
 
-	internal ProtocolFrame(PaymentRequest request) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal ProtocolFrame(PaymentRequest request) : base(MessageBase.ProtocolKind.Frame) {
 		this.request = request;
 		this.payload = DataConverter.CharsToBytes(this.request.customerName.ToCharArray(), this.request.customerName.Length);
 		this.payloadLength = this.payload.Length;
-		base.messageType = MessageBase.MessageKind.Frame;
+		base.messageType = MessageBase.MessageKind.APP_TLD_DATA;
 		this.ReadFrameType();
 		this.tag = 73;
 	}
 
-	internal ProtocolFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal ProtocolFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.Frame) {
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
 		this.tag = 73;
 		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 		this.ReadFrameType();
-		base.messageType = MessageBase.MessageKind.Frame;
+		base.messageType = MessageBase.MessageKind.APP_TLD_DATA;
 		this.request = null;
 	}
 
-	internal ProtocolFrame(ProtocolFrame.MessageType type, byte[] data, int length) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal ProtocolFrame(ProtocolFrame.MessageType type, byte[] data, int length) : base(MessageBase.ProtocolKind.Frame) {
 		this.frameType = type;
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
 		this.tag = 73;
-		base.messageType = MessageBase.MessageKind.Frame;
+		base.messageType = MessageBase.MessageKind.APP_TLD_DATA;
 		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 		this.request = null;
 	}
@@ -213,11 +213,11 @@ internal sealed class SessionException : global::System.Exception {
 }
 
 internal sealed class ControlFrame : Message2 {
-	internal ControlFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal ControlFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.Frame) {
 		this.tag = 96;
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
-		base.messageType = MessageBase.MessageKind.Status;
+		base.messageType = MessageBase.MessageKind.APP_STD_RSP;
 		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 	}
 }
@@ -253,7 +253,7 @@ internal sealed partial class DisplayFrame : Message2 {
 	internal string[] Fields;
 	internal DisplayFrame.DisplayKind Kind;
 
-	internal DisplayFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal DisplayFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.Frame) {
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
 		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
@@ -264,14 +264,14 @@ internal sealed partial class DisplayFrame : Message2 {
 		if (this.Text.IndexOf(';') != -1) {
 			this.Fields = this.Text.Split(new char[] { ';' }, 7);
 		}
-		base.messageType = MessageBase.MessageKind.Display;
+		base.messageType = MessageBase.MessageKind.APP_LOCAL_MODE;
 		this.tag = 68;
 	}
 
 	/// <summary>
 	/// Builds a local three-byte display status; an unknown kind raises an error.
 	/// </summary>
-	internal DisplayFrame(DisplayFrame.DisplayKind kind) : base(MessageBase.ProtocolKind.TerminalMessage) {
+	internal DisplayFrame(DisplayFrame.DisplayKind kind) : base(MessageBase.ProtocolKind.Frame) {
 		this.Kind = kind;
 		if (this.Kind == DisplayFrame.DisplayKind.Accepted) {
 			this.payload = new byte[]
@@ -310,7 +310,7 @@ internal sealed partial class DisplayFrame : Message2 {
 		} else {
 			this.payloadLength = 0;
 		}
-		base.messageType = MessageBase.MessageKind.Display;
+		base.messageType = MessageBase.MessageKind.APP_LOCAL_MODE;
 		this.tag = 68;
 	}
 

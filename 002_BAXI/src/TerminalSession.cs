@@ -260,7 +260,7 @@ internal sealed partial class TerminalSession {
 			break;
 		}
 		if (flag2) {
-			ControlMessage control = new ControlMessage(code, MessageBase.MessageKind.Failure);
+			ControlMessage control = new ControlMessage(code, MessageBase.MessageKind.APP_ERROR);
 			this.SendMessage(Channel.Client, control);
 		}
 		if (flag) {
@@ -318,7 +318,7 @@ internal sealed partial class TerminalSession {
 			// The client gets EotReceived only when the controller's terminalReady flag is 1; the
 			// state returns to Ready either way.
 			if (this.controller.terminalReady == 1) {
-				ControlMessage control = new ControlMessage(ControlMessage.ControlCode.EotReceived, MessageBase.MessageKind.TransactionDone);
+				ControlMessage control = new ControlMessage(ControlMessage.ControlCode.EotReceived, MessageBase.MessageKind.APP_TERMINAL_READY);
 				this.SendMessage(Channel.Client, control);
 			}
 			this.ChangeState(SessionState.Ready);
@@ -492,7 +492,7 @@ internal sealed partial class TerminalSession {
 			switch (frame.GetMessageType()) {
 			case ProtocolFrame.MessageType.HOST_DISCONNECT:
 			{
-				ControlMessage control = new ControlMessage(ControlMessage.ControlCode.HostDisconnected, MessageBase.MessageKind.Status);
+				ControlMessage control = new ControlMessage(ControlMessage.ControlCode.HostDisconnected, MessageBase.MessageKind.APP_STD_RSP);
 				this.SendMessage(Channel.Host, control);
 				if (this.state == SessionState.IndicateEot && !this.indicateEot) {
 					this.ChangeState(SessionState.Ready);
@@ -518,7 +518,7 @@ internal sealed partial class TerminalSession {
 			case ProtocolFrame.MessageType.TERMINAL_READY:
 				if (this.state == SessionState.IndicateEot) {
 					this.ChangeState(SessionState.Ready);
-					ControlMessage control2 = new ControlMessage(ControlMessage.ControlCode.EotReceived, MessageBase.MessageKind.TransactionDone);
+					ControlMessage control2 = new ControlMessage(ControlMessage.ControlCode.EotReceived, MessageBase.MessageKind.APP_TERMINAL_READY);
 					this.SendMessage(Channel.Client, control2);
 				} else if (this.state != SessionState.Ready && this.state != SessionState.WaitTerminal) {
 					this.Requeue(frame);
@@ -763,11 +763,11 @@ internal sealed partial class TerminalSession {
 				case MessageBase.ProtocolKind.HostData:
 					this.HandleHostData((PayloadFrame)message);
 					break;
-				case MessageBase.ProtocolKind.TerminalMessage:
+				case MessageBase.ProtocolKind.Frame:
 					this.logger.Write(ResourceStrings.GetString(-951409746) + message.GetDescription(), false);
 					this.HandleTerminalMessage((Message2)message);
 					break;
-				case MessageBase.ProtocolKind.Eot:
+				case MessageBase.ProtocolKind.Timeout:
 					this.HandleEot();
 					break;
 				case MessageBase.ProtocolKind.Control:

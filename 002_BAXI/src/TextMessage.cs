@@ -7,7 +7,7 @@ internal sealed class TextMessage : MessageBase
     /// <summary>
     /// Wraps plain text as a Text-kind message.
     /// </summary>
-    internal TextMessage(string _msg) : base(MessageBase.ProtocolKind.Text) { 
+    internal TextMessage(string _msg) : base(MessageBase.ProtocolKind.Log) { 
         text = _msg;
     }
 

@@ -44,7 +44,7 @@ namespace QuasaRix.Tests.Baxi
         {
             PayloadFrame frame = new PayloadFrame(MessageBase.ProtocolKind.RawData);
             frame.SetPayload(bytes);
-            _router.Enqueue(Channel._tx, frame);
+            _router.Enqueue(Channel.Terminal, frame);
         }
 
         private static byte Bcc(byte[] payload)

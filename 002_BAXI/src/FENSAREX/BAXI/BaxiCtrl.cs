@@ -598,22 +598,21 @@ namespace FENSAREX.BAXI
         private StateMessage.MessageState WaitForApiResponse() 
         {		
             MessageBase        reply                  = null;
-            StateMessage.MessageState result           = StateMessage.MessageState.ERR_OTHER_ERROR;
+            StateMessage.MessageState result           = StateMessage.MessageState.Failed;
 
             // Only one response may be pending on the sync channel; a backlog means an earlier
             // reply was never consumed.
-            if(mxRouter.GetCount(Channel.ETX_SYNC_OBJ) > 1)
+            if(mxRouter.GetCount(Channel.Reply) > 1)
                 ErrorText.ThrowError("DBG1: ERROR WaitForSingleObject");
 
-            // Waits up to 2000 ms. The reply is dereferenced straight after, so if Receive leaves
-            // it null on timeout this throws NullReferenceException.
-            mxRouter.Receive(Channel.ETX_SYNC_OBJ, ref reply, 2000);
+            // Waits up to 2000 ms; a timeout comes back as a Timeout message.
+            mxRouter.Receive(Channel.Reply, ref reply, 2000);
 
             MessageBase.ProtocolKind kind = reply.GetProtocolKind();
-            if(kind == MessageBase.ProtocolKind.Error)
+            if(kind == MessageBase.ProtocolKind.Timeout)
             {
-                // An error reply is reported to the user but still returns ERR_OTHER_ERROR, which
-                // callers treat as failure.
+                // A timeout is reported to the user and returns Failed, which callers treat as
+                // failure.
                 Report_Error(7009);
             }
             else if(kind == MessageBase.ProtocolKind.State)
@@ -839,13 +838,13 @@ namespace FENSAREX.BAXI
             //------------------------------------------
             StateMessage.MessageState retVal;
             PaymentRequest optionXml = new PaymentRequest(PaymentRequest.RequestKind.OPT);
-            mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, optionXml);
+            mxRouter.Enqueue(Channel.Session, optionXml);
             
 
             // The options request has to be answered before settings load, because LoadSettings
             // runs only after this succeeds.
             retVal = WaitForApiResponse();
-            if(retVal != StateMessage.MessageState.ERR_NONE)
+            if(retVal != StateMessage.MessageState.Ok)
             {
                 Error_info(7102);
                 result = false;
@@ -921,10 +920,10 @@ namespace FENSAREX.BAXI
                     // The create request goes out only after the low-level transport has started,
                     // since the terminal has to be reachable.
                     PaymentRequest createXml = new PaymentRequest(PaymentRequest.RequestKind.CRE);
-                    mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, createXml);
+                    mxRouter.Enqueue(Channel.Session, createXml);
 
                     retVal = WaitForApiResponse();
-                    if(retVal != StateMessage.MessageState.ERR_NONE)
+                    if(retVal != StateMessage.MessageState.Ok)
                     {
                         Report_Error(7005);
                         result = false;
@@ -981,23 +980,23 @@ namespace FENSAREX.BAXI
             int           result         = 0;            // Default error
 
             // Write request to application layer
-            mxRouter.Enqueue(Channel.BXI_XML_SYNC_OBJ, api_command);
+            mxRouter.Enqueue(Channel.Session, api_command);
 
             // Wait for an incoming response from NetBaxiApi
             returningValue = WaitForApiResponse();
-            if(returningValue == StateMessage.MessageState.ERR_OPER_NOT_ALLOWED)
+            if(returningValue == StateMessage.MessageState.Busy)
             {
                 Error_info(7100);
             }
-            else if(returningValue == StateMessage.MessageState.ERR_RESULT_DATA_NOT_PRESENT)
+            else if(returningValue == StateMessage.MessageState.Pending)
             {
                 Error_info(7104);
             }
-            else if(returningValue == StateMessage.MessageState.ERR_OTHER_ERROR)
+            else if(returningValue == StateMessage.MessageState.Failed)
             {
                 Error_info(7101);
             }
-            else if(returningValue == StateMessage.MessageState.ERR_HW_STATE)
+            else if(returningValue == StateMessage.MessageState.NotOpen)
             {
                 Error_info(7103);
             }   
@@ -1287,7 +1286,7 @@ namespace FENSAREX.BAXI
                 while(true)
                 {
                     // Wait for messages from NetBaxiApi low level thread
-                    mxRouter.Receive(Channel.COM_SYNC_OBJ, ref reply, -1);
+                    mxRouter.Receive(Channel.Client, ref reply, -1);
 
                     switch (reply.GetMessageType())
                     {
