@@ -4,13 +4,13 @@ using System.Windows.Forms;
 
 internal sealed class DelayedReplySender
 {
-    System.Threading.Thread th;
+    System.Threading.Thread thread;
 
     MessageRouter router;
 
-    internal DelayedReplySender ( MessageRouter _bcbMsgServer)
+    internal DelayedReplySender ( MessageRouter _router)
     {
-        router = _bcbMsgServer;
+        router = _router;
     }
 
     /// <summary>
@@ -34,8 +34,8 @@ internal sealed class DelayedReplySender
 
     internal void Start ()
     {
-        th = new System.Threading.Thread ( new ThreadStart(SendReplyDelayed) );
-        th.Start();
+        thread = new System.Threading.Thread ( new ThreadStart(SendReplyDelayed) );
+        thread.Start();
 
     }
 

@@ -33,53 +33,53 @@ internal sealed partial class FrameCodec
     /// through unchanged, and the other known types are wrapped with their tag by BuildFrame.
     /// Returns false when there is no payload or the type is not listed, and _data stays null then.
     /// </summary>
-    internal static bool TryReadReply(ProtocolFrame _s_parse, out Byte[] _data, out string s_cardType)
+    internal static bool TryReadReply(ProtocolFrame _frame, out Byte[] _data, out string _tldType)
     {
         ProtocolFrame.MessageType msgcode;
         bool returnFlag = true;
-        s_cardType = ResourceStrings.GetString(-951409230);
+        _tldType = ResourceStrings.GetString(-951409230);
 
         _data = null;
-        msgcode = _s_parse.GetMessageType ();
+        msgcode = _frame.GetMessageType ();
 
-        byte[] cardNum;
-        if (_s_parse.TryGetPayload(out cardNum))
+        byte[] payload;
+        if (_frame.TryGetPayload(out payload))
         {
             switch (msgcode)
             {
             case ProtocolFrame.MessageType.TLD_RESPONSE_FROM_ITU_TO_ECR:
-                _data=cardNum;
-                s_cardType = ResourceStrings.GetString(-951409209);
+                _data=payload;
+                _tldType = ResourceStrings.GetString(-951409209);
                 break;
             case ProtocolFrame.MessageType.TLD_TERM_STAT_FROM_ITU_TO_ECR:
-                _data=cardNum;
-                s_cardType = ResourceStrings.GetString(-951409188);
+                _data=payload;
+                _tldType = ResourceStrings.GetString(-951409188);
                 break;
             case ProtocolFrame.MessageType.REC_DATA_AMOUNTS:
-                BuildFrame(RecDataAmountsTag, cardNum, out _data);
+                BuildFrame(RecDataAmountsTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.REPORTS_DATA_HEADER:
-                BuildFrame(ReportsDataHeaderTag, cardNum, out _data);
+                BuildFrame(ReportsDataHeaderTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.X_REPORT_DATA_AMOUNTS:
-                BuildFrame(XReportDataAmountsTag, cardNum, out _data);
+                BuildFrame(XReportDataAmountsTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.Z_REPORT_DATA_AMOUNTS:
-                BuildFrame(ZReportDataAmountsTag, cardNum, out _data);
+                BuildFrame(ZReportDataAmountsTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.TOPUP_DATA_FROM_ITU_TO_ECR:
-                BuildFrame(TopupDataTag, cardNum, out _data);
+                BuildFrame(TopupDataTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.INFO_FIELD:
-                BuildFrame(InfoFieldTag, cardNum, out _data);
+                BuildFrame(InfoFieldTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.ENCR_CARD_NUM:
-                s_cardType = ResourceStrings.GetString(-951409209);
-                BuildFrame(EncrCardNumTag, cardNum, out _data);
+                _tldType = ResourceStrings.GetString(-951409209);
+                BuildFrame(EncrCardNumTag, payload, out _data);
                 break;
             case ProtocolFrame.MessageType.ENCR_CARD_NUM_AND_ISSUER_ID:
-                s_cardType = ResourceStrings.GetString(-951409209);
-                BuildFrame(EncrCardNumAndIssuerIdTag, cardNum, out _data);
+                _tldType = ResourceStrings.GetString(-951409209);
+                BuildFrame(EncrCardNumAndIssuerIdTag, payload, out _data);
                 break;
             default:
                 returnFlag = false;
@@ -214,13 +214,13 @@ internal sealed partial class FrameCodec
     /// '2' or '3' right after it. A name shorter than 11 characters throws in Substring or the
     /// indexer.
     /// </summary>
-    internal static bool IsPaymentRecord(PaymentRequest _bcb_request)
+    internal static bool IsPaymentRecord(PaymentRequest _request)
     {
         bool ret = false;
-        if (_bcb_request.customerName.Substring(0, 10) == ResourceStrings.GetString(-951409664) ||
-            _bcb_request.customerName.Substring(0, 10) == ResourceStrings.GetString(-951409617) )
+        if (_request.customerName.Substring(0, 10) == ResourceStrings.GetString(-951409664) ||
+            _request.customerName.Substring(0, 10) == ResourceStrings.GetString(-951409617) )
         {
-            if (_bcb_request.customerName[10] == '2' || _bcb_request.customerName[10] == '3')
+            if (_request.customerName[10] == '2' || _request.customerName[10] == '3')
             {
                 ret = true;
             }
@@ -443,16 +443,16 @@ internal sealed partial class FrameCodec
 
         while ( TryReadBlock ( _data, ref index, ref hsCode, ref hsData, ref hsLen ) )
         {
-            bool flag = true;
-            for (int k = 0; k < 4 && flag != false; k++)
+            bool match = true;
+            for (int k = 0; k < 4 && match != false; k++)
             {
                 if (_hs_msg_code[k] != hsCode[k])
                 {
-                    flag = false;
+                    match = false;
                 }
             }
 
-            if (flag)
+            if (match)
             {
                 _rec = new Byte[hsLen];
                 for (int k = 0; k < hsLen; k++)

@@ -20,10 +20,10 @@ internal sealed partial class FrameProtocol
     byte checkSum = 0;
     int nakNum = 0;
 
-    internal FrameProtocol(MessageRouter _bcbMsgServer, TransportBase _device)
+    internal FrameProtocol(MessageRouter _router, TransportBase _device)
     {
         transport = _device;
-        router = _bcbMsgServer;
+        router = _router;
         sendQueue = new ArrayList();
 
         currentState = ProtocolState._reset;
@@ -124,15 +124,15 @@ internal sealed partial class FrameProtocol
 
     private void SendFirst()
     {
-        Message2 test;
+        Message2 message;
         Byte[] dataBuff;
         Byte[] newBuff;
 
-        IEnumerator myEnumerator = sendQueue.GetEnumerator();
-        myEnumerator.MoveNext();
-        test = (Message2)myEnumerator.Current;
+        IEnumerator enumerator = sendQueue.GetEnumerator();
+        enumerator.MoveNext();
+        message = (Message2)enumerator.Current;
 
-        test.Serialize(out dataBuff);
+        message.Serialize(out dataBuff);
 
         EncodeFrame(dataBuff, out newBuff);
 

@@ -46,10 +46,10 @@ internal sealed class PacketBuilder : Message2
         {
             case '1':
                 this.readTID();
-                this.strdreip();
+                this.readTSA();
                 this.readTOT(29);
-                this.strOC(40);
-                this.OP_UID(44);
+                this.readOperace(40);
+                this.readUID(44);
                 // A null UID means remarks ended before the UID offset. Both that case and the
                 // configured empty marker drop the UID and shrink the frame by 6 bytes.
                 if (strUID == null || strUID == ResourceStrings.GetString(-951403500))
@@ -103,7 +103,7 @@ internal sealed class PacketBuilder : Message2
                 break;
             case '2':
                 this.readTID();
-                this.strdreip();
+                this.readTSA();
                 this.readTOT(29);
 
                 // In this layout the user and password fields sit at offsets 40 and 46, which
@@ -111,8 +111,8 @@ internal sealed class PacketBuilder : Message2
                 // + 11 + 10 + 10 + 11 + 6 + 6 + 4 = 66 bytes.
                 string strUserId = this.request.remarks.Substring(40, 6);
                 string strPassword = this.request.remarks.Substring(46, 6);
-                this.strOC(65);
-                this.OP_UID(69);
+                this.readOperace(65);
+                this.readUID(69);
 
                 if (strUID == null || strUID == ResourceStrings.GetString(-951403500))
                 {
@@ -163,8 +163,8 @@ internal sealed class PacketBuilder : Message2
                 break;
             case '3':
                 this.readTID();
-                this.strdreip();
-                this.OP_UID(29);
+                this.readTSA();
+                this.readUID(29);
 
                 // When the TID equals the configured marker, the TID is left out of the frame.
                 // That removes 11 bytes, so the sizes are 31 or 37 instead of 42 or 48.
@@ -228,8 +228,8 @@ internal sealed class PacketBuilder : Message2
 
             case '4':
                 this.readTID();
-                this.strdreip();
-                this.OP_UID(29);
+                this.readTSA();
+                this.readUID(29);
 
                 if (strUID == null || strUID == ResourceStrings.GetString(-951403500))
                 {
@@ -298,12 +298,12 @@ internal sealed class PacketBuilder : Message2
 
             case '7':
                 this.readTID();
-                this.strdreip();
+                this.readTSA();
                 this.readTOT(29);
                 // A fixed 25-character field sits at offset 40, so the operation code moves to 65.
                 // Total: 2 + 6 + 11 + 11 + 10 + 10 + 4 + 25 + 1 = 80 bytes.
                 this.strCO = request.remarks.Substring(40, 25);
-                this.strOC(65);
+                this.readOperace(65);
                 vysledekOperace = false;
                 k = 80;
 
@@ -337,10 +337,10 @@ internal sealed class PacketBuilder : Message2
                 break;
             case '8':
                 this.readTID();
-                this.strdreip();
+                this.readTSA();
                 this.readTOT(29);
-                this.strOC(40);
-                this.OP_UID(44);
+                this.readOperace(40);
+                this.readUID(44);
 
                 if (strUID == null || strUID == ResourceStrings.GetString(-951403500))
                 {
@@ -404,8 +404,8 @@ internal sealed class PacketBuilder : Message2
                 break;
             case '@':
                 this.readTID();
-                this.strdreip();
-                this.strOC(29);
+                this.readTSA();
+                this.readOperace(29);
 
                 // 2 + 6 + 11 + 11 + 4 + 10 = 44 bytes. There is no optional UID in this layout.
                 result = new byte[44];
@@ -446,7 +446,7 @@ internal sealed class PacketBuilder : Message2
             case 'B':
             case 'C':
                 this.readTID();
-                this.OP_UID(69);
+                this.readUID(69);
 
                 if (strUID == null || strUID == ResourceStrings.GetString(-951403500))
                 {
@@ -483,8 +483,8 @@ internal sealed class PacketBuilder : Message2
                 break;
             case 'D':
                 this.readTID();
-                this.strdreip();
-                this.OP_UID(29);
+                this.readTSA();
+                this.readUID(29);
 
                 if (strTID == ResourceStrings.GetString(-951403481))
                     b = true;
@@ -586,7 +586,7 @@ internal sealed class PacketBuilder : Message2
         strTID = request.remarks.Substring(7, 11);
     }
 
-    private void strdreip()
+    private void readTSA()
     {
         strTSA = request.remarks.Substring(18, 11);
     }
@@ -596,7 +596,7 @@ internal sealed class PacketBuilder : Message2
         strTOT = request.remarks.Substring(inx, 11);
     }
 
-    private void strOC(int inx)
+    private void readOperace(int inx)
     {
         strOperace = request.remarks.Substring(inx, 4);
     }
@@ -605,7 +605,7 @@ internal sealed class PacketBuilder : Message2
     /// If remarks is too short for the UID, the result is null instead of an exception. The frame
     /// builders then take the smaller layout without a UID.
     /// </summary>
-    private void OP_UID(int inx)
+    private void readUID(int inx)
     {
         try
         {

@@ -26,9 +26,9 @@ internal sealed class SerialTransport : TransportBase
     System.Threading.Thread th_read;
     bool readThreadFlag;
 
-    public SerialTransport(MessageRouter _bcbMsgServer)
+    public SerialTransport(MessageRouter _router)
     {
-        router = _bcbMsgServer;
+        router = _router;
 
         portMonitor = PortMonitor.GetInstance();
 

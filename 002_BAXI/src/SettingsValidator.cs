@@ -40,11 +40,11 @@ internal sealed class SettingsValidator
     private const int MSREQ_CMD_DIGITS_FIRST = 48;
     private const int MSREQ_CMD_DIGITS_LAST = 36864;
 
-    private BaxiCtrl jw; //A reference to the parent object is needed to be able to get access to the parameters that shall be validated.
+    private BaxiCtrl parent; //A reference to the parent object is needed to be able to get access to the parameters that shall be validated.
 
     internal SettingsValidator(BaxiCtrl parent)
     {
-        this.jw = parent;
+        this.parent = parent;
     }
 
     #region Data type checks
@@ -194,11 +194,11 @@ internal sealed class SettingsValidator
     }
 
     // Range: [10..99]
-    internal Boolean IsTwoDigitNumber(int printerWidthToCheck)
+    internal Boolean IsTwoDigitNumber(int displayWidthToCheck)
     {
         // Used for the display width check: accepts 10..99 only, so a single-digit width such as 9
         // fails.
-        if ((printerWidthToCheck >= 10) && (printerWidthToCheck <= 99))
+        if ((displayWidthToCheck >= 10) && (displayWidthToCheck <= 99))
         {
             return true;
         }
@@ -209,10 +209,10 @@ internal sealed class SettingsValidator
     }
 
     // Range: [0..1]
-    internal Boolean IsBinaryFlag(int indicateEotTransactionToCheck)
+    internal Boolean IsBinaryFlag(int flagToCheck)
     {
-        if (indicateEotTransactionToCheck == 0 ||
-            indicateEotTransactionToCheck == 1)
+        if (flagToCheck == 0 ||
+            flagToCheck == 1)
         {
             return true;
         }
@@ -223,9 +223,9 @@ internal sealed class SettingsValidator
     }
 
     // 0 or range: [18..99]
-    internal Boolean IsValidAgeOrUnset(int pcWidthToCheck)
+    internal Boolean IsValidPrinterWidth(int printerWidthToCheck)
     {
-        if ((pcWidthToCheck == 0) || ((pcWidthToCheck >= 18) && (pcWidthToCheck <= 99)))
+        if ((printerWidthToCheck == 0) || ((printerWidthToCheck >= 18) && (printerWidthToCheck <= 99)))
         {
             return true;
         }
@@ -282,7 +282,7 @@ internal sealed class SettingsValidator
     }
 
     // Printable text of 7-32 characters with exactly four ;-signs, starting with three letters and a ;-sign.
-    internal Boolean IsValidSessionToken(String ntDeviceToCheck)
+    internal Boolean IsValidVendorInfo(String vendorInfoToCheck)
     {
         Boolean result = true;
         char[] charArray;
@@ -291,12 +291,12 @@ internal sealed class SettingsValidator
         int stringLength;
         int i;
 
-        stringLength = ntDeviceToCheck.Length;
+        stringLength = vendorInfoToCheck.Length;
 
-        charArray = ntDeviceToCheck.ToCharArray();
+        charArray = vendorInfoToCheck.ToCharArray();
         // Each char is narrowed to its low byte, so a char above 255 can alias a printable byte;
         // the 32..126 test sees only the narrowed value.
-        chars = DataConverter.CharsToBytes(charArray, ntDeviceToCheck.Length);
+        chars = DataConverter.CharsToBytes(charArray, vendorInfoToCheck.Length);
 
         // All characters must be printable; ASCII 32 - 126
         i = 0;
@@ -352,19 +352,19 @@ internal sealed class SettingsValidator
     }
 
     // Exactly four decimal digits.
-    private Boolean IsFourDigitCode(String ComPortStringToCheck)
+    private Boolean IsFourDigitCode(String codeToCheck)
     {
         Boolean result = true;
 
-        if (ComPortStringToCheck != null)
+        if (codeToCheck != null)
         {
-            if (ComPortStringToCheck.Length == 4)
+            if (codeToCheck.Length == 4)
             {
                 for (int i = 0; i < 4; i++)
                 {
                     // Only ASCII '0'..'9' are accepted, so full-width or other Unicode digits
                     // fail; null or any length other than 4 also fails.
-                    if ((ComPortStringToCheck[i] > '9') || (ComPortStringToCheck[i] < '0'))
+                    if ((codeToCheck[i] > '9') || (codeToCheck[i] < '0'))
                     {
                         result = false;
                         break;
@@ -389,71 +389,71 @@ internal sealed class SettingsValidator
     {        
         int retval = -1;
 
-        if (!IsWithinTwentyChars(jw.LogFilePrefix))
+        if (!IsWithinTwentyChars(parent.LogFilePrefix))
         {
             retval = MSR_TRACINGPREFIX;
         }
-        else if (!IsValidLengthText(jw.LogFilePath))
+        else if (!IsValidLengthText(parent.LogFilePath))
         {
             retval = MSR_TRACINGPATH;
         }
-        else if (!IsValidIpAddress(jw.HostIpAddress))
+        else if (!IsValidIpAddress(parent.HostIpAddress))
         {
             retval = MSR_HOSTIPADRESS;
         }
-        else if (!IsValidSessionToken(jw.vendorInfoExtended))
+        else if (!IsValidVendorInfo(parent.vendorInfoExtended))
         {
             retval = MSR_NTDEVICE;
         }
-        else if (!IsValidTraceLevel(jw.TraceLevel))
+        else if (!IsValidTraceLevel(parent.TraceLevel))
         {
             retval = MSR_TRACELEVEL;
         }
-        else if (!IsStandardBaudRate(jw.BaudRate))
+        else if (!IsStandardBaudRate(parent.BaudRate))
         {
             retval = MSR_BAUDRATE;
         }
-        else if (!IsInTwoDigitRange(jw.ComPort))
+        else if (!IsInTwoDigitRange(parent.ComPort))
         {
             retval = MSR_COMPORT;
         }
-        else if ((jw.ComPort == 0) && ((jw.DeviceString == null) || (jw.DeviceString.Length == 0)))
+        else if ((parent.ComPort == 0) && ((parent.DeviceString == null) || (parent.DeviceString.Length == 0)))
         {
             retval = MSR_NODEVICE;
         }
-        else if (!IsValidPort(jw.HostPort))
+        else if (!IsValidPort(parent.HostPort))
         {
             retval = MSR_HOSTPORT;
         }
-        else if (!IsBinaryFlag(jw.IndicateEotTransaction))
+        else if (!IsBinaryFlag(parent.IndicateEotTransaction))
         {
             retval = MSR_EOT_REQUIRED;
         }
-        else if (!IsBinaryFlag(jw.CutterSupport))
+        else if (!IsBinaryFlag(parent.CutterSupport))
         {
             retval = MSR_CUTTER;
         }
-        else if (!IsValidAgeOrUnset(jw.PrinterWidth))
+        else if (!IsValidPrinterWidth(parent.PrinterWidth))
         {
             retval = MSR_PRINTER_WIDTH;
         }
-        else if (!IsTwoDigitNumber(jw.DisplayWidth))
+        else if (!IsTwoDigitNumber(parent.DisplayWidth))
         {
             retval = MSR_DISPLAY_WIDTH;
         }
-        else if (!IsBinaryFlag(jw.PowerCycleCheck))
+        else if (!IsBinaryFlag(parent.PowerCycleCheck))
         {
             retval = MSR_POWERUPCHECK;
         }
-        else if (!IsBinaryFlag(jw.TidSupervision))
+        else if (!IsBinaryFlag(parent.TidSupervision))
         {
             retval = MSR_TID_SUPERVISION;
         }
-        else if (!IsBinaryFlag(jw.AutoGetCustomerInfo))
+        else if (!IsBinaryFlag(parent.AutoGetCustomerInfo))
         {
             retval = MSR_AUTOGET_CUSTOMERINFO;
         }
-        else if (!IsBinaryFlag(jw.TerminalReady))
+        else if (!IsBinaryFlag(parent.TerminalReady))
         {
             retval = MSR_TERMINALREADY;
         }

@@ -1,4 +1,6 @@
 #pragma warning disable 1591
+using System;
+
 /// <summary>
 /// Builds a fixed 28-byte record: tag, twenty '0' bytes, the merchant id, a big-endian sequence and
 /// a trailing byte 28. Only a merchant id of at most 4 characters fits.
@@ -11,16 +13,16 @@ internal sealed class ParamsFrame : Message2 {
 
 	internal override void Serialize(out byte[] buffer) {
 		buffer = new byte[28];
-		int num = 0;
-		buffer[num++] = this.tag;
+		int index = 0;
+		buffer[index++] = this.tag;
 		for (int k = 0; k < 20; k++) {
-			buffer[num++] = 48;
+			buffer[index++] = 48;
 		}
-		global::System.Array.Copy(DataConverter.CharsToBytes(this.request.merchantId.ToCharArray(), this.request.merchantId.Length), 0, buffer, num, this.request.merchantId.Length);
-		num += this.request.merchantId.Length;
-		buffer[num++] = (byte)(this.request.Sequence() >> 8);
-		buffer[num++] = (byte)(this.request.Sequence() & 255);
-		buffer[num++] = 28;
+		Array.Copy(DataConverter.CharsToBytes(this.request.merchantId.ToCharArray(), this.request.merchantId.Length), 0, buffer, index, this.request.merchantId.Length);
+		index += this.request.merchantId.Length;
+		buffer[index++] = (byte)(this.request.Sequence() >> 8);
+		buffer[index++] = (byte)(this.request.Sequence() & 255);
+		buffer[index++] = 28;
 	}
 }
 
@@ -44,7 +46,7 @@ internal sealed class ProtocolFrame : Message2 {
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
 		this.tag = 73;
-		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
+		Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 		this.ReadFrameType();
 		base.messageType = MessageBase.MessageKind.APP_TLD_DATA;
 		this.request = null;
@@ -56,7 +58,7 @@ internal sealed class ProtocolFrame : Message2 {
 		this.payload = new byte[this.payloadLength];
 		this.tag = 73;
 		base.messageType = MessageBase.MessageKind.APP_TLD_DATA;
-		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
+		Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 		this.request = null;
 	}
 
@@ -81,12 +83,12 @@ internal sealed class ProtocolFrame : Message2 {
 	/// </summary>
 	internal bool TryGetPayload(out byte[] data) {
 		bool result = false;
-		int num = 0;
+		int count = 0;
 		data = null;
 		if (this.payloadLength > 10) {
-			num = this.payloadLength - 10;
-			data = new byte[num];
-			global::System.Array.Copy(this.payload, 10, data, 0, num);
+			count = this.payloadLength - 10;
+			data = new byte[count];
+			Array.Copy(this.payload, 10, data, 0, count);
 			result = true;
 		}
 		return result;
@@ -97,11 +99,11 @@ internal sealed class ProtocolFrame : Message2 {
 	}
 
 	internal override void Serialize(out byte[] buffer) {
-		int num = 0;
+		int index = 0;
 		buffer = new byte[1 + this.payloadLength];
-		buffer[num++] = 73;
-		global::System.Array.Copy(this.payload, 0, buffer, num, this.payloadLength);
-		num += this.payloadLength;
+		buffer[index++] = 73;
+		Array.Copy(this.payload, 0, buffer, index, this.payloadLength);
+		index += this.payloadLength;
 	}
 
 	internal ProtocolFrame.MessageType GetMessageType() {
@@ -109,33 +111,33 @@ internal sealed class ProtocolFrame : Message2 {
 	}
 
 	internal static byte[] BuildControlFrame(ControlMessage.ControlCode code) {
-		byte b;
+		byte codeByte;
 		string text;
 		switch (code) {
 		case ControlMessage.ControlCode.NoCustomerPresence:
-			b = 50;
+			codeByte = 50;
 			text = ResourceStrings.GetString(-951403143);
 			break;
 		case ControlMessage.ControlCode.ProcessedInEcr:
-			b = 49;
+			codeByte = 49;
 			text = ResourceStrings.GetString(-951403132);
 			break;
 		case ControlMessage.ControlCode.WrongPassword:
-			b = 48;
+			codeByte = 48;
 			text = ResourceStrings.GetString(-951403093);
 			break;
 		default:
-			b = 50;
+			codeByte = 50;
 			text = ResourceStrings.GetString(-951403085);
 			break;
 		}
 		// Layout is the 10-byte request header, one code byte, then the text. For example, a
 		// 5-character text gives 16 bytes.
-		byte[] array = new byte[RequestHeader.Length + 1 + text.Length];
-		global::System.Array.Copy(RequestHeader, 0, array, 0, RequestHeader.Length);
-		array[RequestHeader.Length] = b;
-		global::System.Array.Copy(DataConverter.CharsToBytes(text.ToCharArray(), text.Length), 0, array, RequestHeader.Length + 1, text.Length);
-		return array;
+		byte[] frame = new byte[RequestHeader.Length + 1 + text.Length];
+		Array.Copy(RequestHeader, 0, frame, 0, RequestHeader.Length);
+		frame[RequestHeader.Length] = codeByte;
+		Array.Copy(DataConverter.CharsToBytes(text.ToCharArray(), text.Length), 0, frame, RequestHeader.Length + 1, text.Length);
+		return frame;
 	}
 
 	/// <summary>
@@ -149,9 +151,9 @@ internal sealed class ProtocolFrame : Message2 {
 		if (target == null || target.Length < targetLength) {
 			target = new byte[targetLength];
 		}
-		global::System.Array.Copy(ReplyHeader, 0, target, 0, ReplyHeader.Length);
+		Array.Copy(ReplyHeader, 0, target, 0, ReplyHeader.Length);
 		if (count > 0) {
-			global::System.Array.Copy(data, 2, target, ReplyHeader.Length, count);
+			Array.Copy(data, 2, target, ReplyHeader.Length, count);
 		}
 	}
 
@@ -160,20 +162,20 @@ internal sealed class ProtocolFrame : Message2 {
 	/// 115-byte frame gives 100 data bytes, prefix 0x00 0x64, and 102 bytes in total.
 	/// </summary>
 	internal byte[] GetDataPayload() {
-		byte[] array;
+		byte[] data;
 		if (this.GetMessageType() != ProtocolFrame.MessageType.DATA_FROM_ITU_TO_HOST) {
-			array = null;
+			data = null;
 		} else {
-			int num = this.GetPayloadBytes().Length - 15;
-			if (num < 0) {
+			int count = this.GetPayloadBytes().Length - 15;
+			if (count < 0) {
 				return null;
 			}
-			array = new byte[num + 2];
-			array[0] = (byte)(num >> 8);
-			array[1] = (byte)(num & 255);
-			global::System.Array.Copy(this.GetPayloadBytes(), 15, array, 2, num);
+			data = new byte[count + 2];
+			data[0] = (byte)(count >> 8);
+			data[1] = (byte)(count & 255);
+			Array.Copy(this.GetPayloadBytes(), 15, data, 2, count);
 		}
-		return array;
+		return data;
 	}
 
 	/// <summary>
@@ -207,7 +209,7 @@ internal sealed class ProtocolFrame : Message2 {
 	}
 }
 
-internal sealed class SessionException : global::System.Exception {
+internal sealed class SessionException : Exception {
 	public SessionException() {
 	}
 }
@@ -218,11 +220,11 @@ internal sealed class ControlFrame : Message2 {
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
 		base.messageType = MessageBase.MessageKind.APP_STD_RSP;
-		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
+		Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 	}
 }
 
-internal sealed class MessageEventArgs : global::System.EventArgs {
+internal sealed class MessageEventArgs : EventArgs {
 	private string text;
 	private int code;
 
@@ -256,7 +258,7 @@ internal sealed partial class DisplayFrame : Message2 {
 	internal DisplayFrame(byte[] data, int length) : base(MessageBase.ProtocolKind.Frame) {
 		this.payloadLength = length;
 		this.payload = new byte[this.payloadLength];
-		global::System.Array.Copy(data, 0, this.payload, 0, this.payloadLength);
+		Array.Copy(data, 0, this.payload, 0, this.payloadLength);
 		this.Text = new string(DataConverter.BytesToChars(this.payload, this.payloadLength));
 		// The text is split into fields only when it contains ';', with at most 7 fields and any
 		// further separators left in the last one. Without ';' every field getter returns an empty
@@ -315,7 +317,7 @@ internal sealed partial class DisplayFrame : Message2 {
 	}
 
 	internal override int GetAccUpdate() {
-		return (int)this.payload[2];
+		return this.payload[2];
 	}
 
 	/// <summary>
@@ -360,7 +362,7 @@ internal sealed partial class DisplayFrame : Message2 {
 			try {
 				result = int.Parse(this.Text.Substring(3, 2));
 			}
-			catch (global::System.Exception) {
+			catch (Exception) {
 			}
 		}
 		return result;
@@ -414,7 +416,7 @@ internal sealed partial class DisplayFrame : Message2 {
 			try {
 				result = int.Parse(this.GetField(6));
 			}
-			catch (global::System.Exception) {
+			catch (Exception) {
 			}
 		}
 		return result;

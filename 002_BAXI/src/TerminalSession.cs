@@ -1,7 +1,10 @@
 #pragma warning disable 1591
+using System.Threading;
+using FENSAREX.BAXI;
+
 internal sealed partial class TerminalSession {
 	private MessageRouter router;
-	private global::FENSAREX.BAXI.BaxiCtrl controller;
+	private BaxiCtrl controller;
 	private int timeout;
 	private SessionState state;
 	private int retryCount;
@@ -17,7 +20,7 @@ internal sealed partial class TerminalSession {
 	/// A new session starts in PowerOn with no receive timeout (-1) and no pending request;
 	/// indicateEot is taken from the controller's terminalReady flag at this point.
 	/// </summary>
-	internal TerminalSession(global::FENSAREX.BAXI.BaxiCtrl controller, MessageRouter router, TraceLogger logger) {
+	internal TerminalSession(BaxiCtrl controller, MessageRouter router, TraceLogger logger) {
 		this.pendingRequest = null;
 		this.retryCount = 0;
 		this.recallCount = 0;
@@ -77,20 +80,20 @@ internal sealed partial class TerminalSession {
 	}
 
 	private void FillReceiptData() {
-		char[] array = new char[4];
-		int num = 0;
-		int num2;
-		for (num2 = 0; num2 < this.controller.assemblyVersion.Length; num2++) {
-			if (this.controller.assemblyVersion[num2] != '.' && num < 4) {
-				array[num] = this.controller.assemblyVersion[num2];
-				num++;
+		char[] digits = new char[4];
+		int count = 0;
+		int i;
+		for (i = 0; i < this.controller.assemblyVersion.Length; i++) {
+			if (this.controller.assemblyVersion[i] != '.' && count < 4) {
+				digits[count] = this.controller.assemblyVersion[i];
+				count++;
 			}
 		}
-		string text = new string(array);
+		string version = new string(digits);
 		this.receiptData.reprint = this.controller.CutterSupport;
 		this.receiptData.batchNumber = this.controller.DisplayWidth;
 		this.receiptData.sequenceNumber = this.controller.PrinterWidth;
-		this.receiptData.terminalId = ResourceStrings.GetString(-951410378) + text + ResourceStrings.GetString(-951410355);
+		this.receiptData.terminalId = ResourceStrings.GetString(-951410378) + version + ResourceStrings.GetString(-951410355);
 		this.receiptData.useHashMark = this.controller.IndicateEotTransaction;
 		this.receiptData.merchantId = this.controller.VendorInfoExtended;
 		this.receiptData.compressed = this.controller.AutoGetCustomerInfo;
@@ -102,19 +105,19 @@ internal sealed partial class TerminalSession {
 	/// the delayed sender then posts a reply through the router on its own.
 	/// </summary>
 	private void StartPowerCycleNotice() {
-		MessageBase b = new TextMessage2(ResourceStrings.GetString(-951410366));
-		MessageBase b2 = new DetailTextMessage(ResourceStrings.GetString(-951410366));
-		this.SendMessage(Channel.Client, b, false);
-		this.SendMessage(Channel.Client, b2, false);
+		MessageBase displayText = new TextMessage2(ResourceStrings.GetString(-951410366));
+		MessageBase printText = new DetailTextMessage(ResourceStrings.GetString(-951410366));
+		this.SendMessage(Channel.Client, displayText, false);
+		this.SendMessage(Channel.Client, printText, false);
 		DelayedReplySender sender = new DelayedReplySender(this.router);
 		sender.Start();
 	}
 
 	private void SendBlockedNotice() {
-		MessageBase b = new TextMessage2(ResourceStrings.GetString(-951410295));
-		MessageBase b2 = new DetailTextMessage(ResourceStrings.GetString(-951410295));
-		this.SendMessage(Channel.Client, b, false);
-		this.SendMessage(Channel.Client, b2, false);
+		MessageBase displayText = new TextMessage2(ResourceStrings.GetString(-951410295));
+		MessageBase printText = new DetailTextMessage(ResourceStrings.GetString(-951410295));
+		this.SendMessage(Channel.Client, displayText, false);
+		this.SendMessage(Channel.Client, printText, false);
 		// Ends the request through the ControlCode overload, which clears the pending request and
 		// counters and reports the failure to the client.
 		this.SendMessage(ControlMessage.ControlCode.PowerCycle);
@@ -127,12 +130,10 @@ internal sealed partial class TerminalSession {
 	private void SendMessage(Channel channel, MessageBase message, bool prepend) {
 		this.router.EnqueueOrPrepend(channel, message, prepend);
 		if (prepend) {
-			string text = ResourceStrings.GetString(-951410230) + message.GetDescription();
-			this.logger.Write(text, false);
+			this.logger.Write(ResourceStrings.GetString(-951410230) + message.GetDescription(), false);
 			return;
 		}
-		string text2 = ResourceStrings.GetString(-951410212) + message.GetDescription() + ResourceStrings.GetString(-951410182) + this.retryCount.ToString();
-		this.logger.Write(text2, false);
+		this.logger.Write(ResourceStrings.GetString(-951410212) + message.GetDescription() + ResourceStrings.GetString(-951410182) + this.retryCount.ToString(), false);
 	}
 
 	/// <summary>
@@ -214,7 +215,7 @@ internal sealed partial class TerminalSession {
 	/// </summary>
 	private void Recall(MessageBase message) {
 		if (this.recallCount < 10) {
-			global::System.Threading.Thread.Sleep(300);
+			Thread.Sleep(300);
 			this.recallCount++;
 			this.SendMessage(Channel.Session, message);
 			return;
@@ -223,30 +224,30 @@ internal sealed partial class TerminalSession {
 	}
 
 	/// <summary>
-	/// Ends the current request with the given code. flag2 controls whether a failure control goes
-	/// to the client, and flag controls whether an Aborted display is also sent. A HostTransfer
+	/// Ends the current request with the given code. notifyClient controls whether a failure control
+	/// goes to the client, and sendAborted whether an Aborted display is also sent. A HostTransfer
 	/// session goes back to Ready silently. Idle states report the failure without a display.
 	/// </summary>
 	private void SendMessage(ControlMessage.ControlCode code) {
-		bool flag = true;
-		bool flag2 = true;
+		bool sendAborted = true;
+		bool notifyClient = true;
 		this.pendingRequest = null;
 		this.retryCount = 0;
 		this.recallCount = 0;
 		switch (this.state) {
 		case SessionState.HostTransfer:
 			this.ChangeState(SessionState.Ready);
-			flag2 = false;
-			flag = false;
+			notifyClient = false;
+			sendAborted = false;
 			break;
 		case SessionState.PowerOn:
 		case SessionState.IndicateEot:
 		case SessionState.Ready:
-			flag = false;
+			sendAborted = false;
 			break;
 		case SessionState.CardNumber:
 			this.ChangeState(SessionState.Ready);
-			flag = false;
+			sendAborted = false;
 			break;
 		case SessionState.Opening:
 			this.ChangeState(SessionState.PowerOn);
@@ -259,11 +260,11 @@ internal sealed partial class TerminalSession {
 			ErrorText.ThrowError(ResourceStrings.GetString(-951410614));
 			break;
 		}
-		if (flag2) {
+		if (notifyClient) {
 			ControlMessage control = new ControlMessage(code, MessageBase.MessageKind.APP_ERROR);
 			this.SendMessage(Channel.Client, control);
 		}
-		if (flag) {
+		if (sendAborted) {
 			DisplayFrame display = new DisplayFrame(DisplayFrame.DisplayKind.Aborted);
 			this.SendMessage(Channel.Client, display);
 		}
@@ -724,14 +725,14 @@ internal sealed partial class TerminalSession {
 		case SessionState.IndicateEot:
 		case SessionState.WaitTerminal:
 		{
-			int num = 0;
+			int length = 0;
 			if (this.state == SessionState.IndicateEot) {
 				this.ChangeState(SessionState.HostTransfer);
 			} else {
 				this.ChangeState(SessionState.Transaction);
 			}
-			ProtocolFrame.BuildReplyHeader(data.GetPayload(), data.GetPayload().Length, ref this.frameBuffer, ref num);
-			ProtocolFrame frame = new ProtocolFrame(this.frameBuffer, num);
+			ProtocolFrame.BuildReplyHeader(data.GetPayload(), data.GetPayload().Length, ref this.frameBuffer, ref length);
+			ProtocolFrame frame = new ProtocolFrame(this.frameBuffer, length);
 			this.SendMessage(Channel.Terminal, frame);
 			break;
 		}
@@ -781,7 +782,7 @@ internal sealed partial class TerminalSession {
 					break;
 				}
 			}
-		} catch (global::System.Threading.ThreadAbortException) {
+		} catch (ThreadAbortException) {
 		}
 	}
 }
