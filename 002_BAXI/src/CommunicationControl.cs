@@ -34,7 +34,7 @@ internal abstract class TransportBase : NativeWindow, IDisposable
     internal abstract bool Start();
     internal abstract bool Initialize(int port, int speed, string name);
     internal abstract bool Transmit(byte[] data, int length);
-    internal abstract bool SetActive(bool active);
+    internal abstract bool ClosePort(bool stopMonitor);
     public abstract void Dispose();
 }
 

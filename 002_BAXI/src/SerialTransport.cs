@@ -32,8 +32,8 @@ internal sealed class SerialTransport : TransportBase
 
         portMonitor = PortMonitor.GetInstance();
 
-        portMonitor.AddPortAdded(new StatusEventHandler(this.OnPortChanged));
-        portMonitor.AddPortRemoved(new ResponseEventHandler(this.OnPortChanged));
+        portMonitor.AddPortAdded(new StatusEventHandler(this.OnPortAdded));
+        portMonitor.AddPortRemoved(new ResponseEventHandler(this.OnPortRemoved));
 
         // The read timeout in ms is longer on Unix, where a polling thread blocks in Read instead
         // of using DataReceived.
@@ -54,14 +54,14 @@ internal sealed class SerialTransport : TransportBase
     /// Port removal closes the port but keeps the monitor registration, so OpenPort can reattach
     /// when the port returns.
     /// </summary>
-    private void OnPortChanged(Object _sender, MessageEventArgs _closedEventArgs)
+    private void OnPortRemoved(Object _sender, MessageEventArgs _removedEventArgs)
     {
-        SetActive(false);
+        ClosePort(false);
     }
 
-    private void OnPortChanged(object _sender, PortEventArgs _deleteDevEventArgs)
+    private void OnPortAdded(object _sender, PortEventArgs _addedEventArgs)
     {
-        OpenPort(_deleteDevEventArgs.PortNumber());
+        OpenPort(_addedEventArgs.PortNumber());
     }
 
     ~SerialTransport()
@@ -76,19 +76,19 @@ internal sealed class SerialTransport : TransportBase
     {
         if (portNum < 1) ErrorText.ThrowError(ResourceStrings.GetString(-951409573));
 
-        string com_var;
+        string prefix;
         int number;
         if (DataConverter.IsUnixPlatform())
         {
-            com_var = ResourceStrings.GetString(-951409550);
+            prefix = ResourceStrings.GetString(-951409550);
             number = portNum - 1;
         }
         else
         {
-            com_var = ResourceStrings.GetString(-951409534);
+            prefix = ResourceStrings.GetString(-951409534);
             number = portNum;
         }
-        return com_var + number.ToString();
+        return prefix + number.ToString();
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ internal sealed class SerialTransport : TransportBase
         if (disposing)
         {
             // Passes true so the port monitor registration is stopped as well.
-            SetActive(true);
+            ClosePort(true);
             if (serialPort != null)
             {
                 serialPort.Dispose();
@@ -265,7 +265,7 @@ internal sealed class SerialTransport : TransportBase
         return success;
     }
 
-    override internal bool SetActive(bool _removeHandleFlag)
+    override internal bool ClosePort(bool _stopMonitor)
     {
         if (th_read != null)
         {
@@ -287,7 +287,7 @@ internal sealed class SerialTransport : TransportBase
             }
         }
 
-        if (_removeHandleFlag)
+        if (_stopMonitor)
         {
             portMonitor.Stop(channelIndex, portName);
         }

@@ -25,7 +25,7 @@ namespace QuasaRix.Tests.Baxi
         internal override bool Start() { return true; }
         internal override bool Initialize(int port, int speed, string name) { return true; }
         internal override bool Transmit(byte[] data, int length) { lock (_sent) _sent.AddRange(data.Take(length)); return true; }
-        internal override bool SetActive(bool active) { return true; }
+        internal override bool ClosePort(bool stopMonitor) { return true; }
         public override void Dispose() { }
     }
 

@@ -949,9 +949,8 @@ namespace FENSAREX.BAXI
             if (Ready())
             {
                 Debug_Log(ResourceStrings.GetString(-951404370));
-                // The port is marked active before the close request, so the close can still be
-                // sent over it.
-                mxTransport.SetActive(true);
+                // The serial port is closed and its monitor stopped before the close request.
+                mxTransport.ClosePort(true);
                 mxHostSession.Close();
 
                 // Close API level
