@@ -276,30 +276,30 @@ namespace Quasarix
                     cardLastFour = "9999";
                 }
 
-                string terminalBatch1 = (System.Text.RegularExpressions.Regex.Match(input, regex, System.Text.RegularExpressions.RegexOptions.Singleline)).Groups[3].Value.Trim();
+                string terminalBatch = (System.Text.RegularExpressions.Regex.Match(input, regex, System.Text.RegularExpressions.RegexOptions.Singleline)).Groups[3].Value.Trim();
 
                 // Check the terminal-batch to see if it is numbers only... because some terminal eco-systems combine letters to it.
                 // If there's letters or something else odd in this number, use 000 instead, since this number is used for refunding.
 
-                bool terminalBatch2 = System.Text.RegularExpressions.Regex.IsMatch(terminalBatch1, @"^\d{1,}$");
+                bool batchIsNumeric = System.Text.RegularExpressions.Regex.IsMatch(terminalBatch, @"^\d{1,}$");
 
-                if (!terminalBatch2)
+                if (!batchIsNumeric)
                 {
                     Logger("Error getting batch number, using 000 instead.");
-                    terminalBatch1 = "000";
+                    terminalBatch = "000";
                 }
 
-                _transactionId = new TransId(terminalBatch1, _config.Baxnummer);
+                _transactionId = new TransId(terminalBatch, _config.Baxnummer);
 
                 _amountInOrePaid = _amountInOreToBePaid;    // This would be smarter to get from the terminal itself. On a related note, modulo this need, would it be necessary to send both paymentId and amount, or just paymentid?
 
-                Logger(String.Format("Trying to update myWebLog with new balance: Current user: {0} ({1} {2}), Amount in øre: {3}, Card last four: {4}, Batch number: {5}, Issuer name: {6}", _currentUser.Username, _currentUser.GivenName, _currentUser.Surname, _amountInOrePaid.ToString(), cardLastFour, terminalBatch1, issuerName));
+                Logger(String.Format("Trying to update myWebLog with new balance: Current user: {0} ({1} {2}), Amount in øre: {3}, Card last four: {4}, Batch number: {5}, Issuer name: {6}", _currentUser.Username, _currentUser.GivenName, _currentUser.Surname, _amountInOrePaid.ToString(), cardLastFour, terminalBatch, issuerName));
 
-                MyWeblogPayment res = Utils.MyWeblogRegisterTransaction(_currentUser, _config, _amountInOrePaid.ToString(), _transactionId.CreateId(), cardLastFour, terminalBatch1, issuerName);
+                MyWeblogPayment res = Utils.MyWeblogRegisterTransaction(_currentUser, _config, _amountInOrePaid.ToString(), _transactionId.CreateId(), cardLastFour, terminalBatch, issuerName);
                 // This parse and the next one depend on the checks above having replaced any value
                 // that is not a number.
                 res.CardLastFour = Int32.Parse(cardLastFour);
-                res.TerminalBatchNumber = Int32.Parse(terminalBatch1);
+                res.TerminalBatchNumber = Int32.Parse(terminalBatch);
                 res.ReplyFromTerminal = printNormal;
                 res.CardVendor = issuerName;
                 res.TerminalId = _config.Baxnummer;
