@@ -6,7 +6,7 @@ using System;
 /// 
 internal class Message2 : MessageBase
 {
-	internal Message2(ProtocolKind MID): base(MID)
+	internal Message2(ProtocolKind kind): base(kind)
 	{
 	}
 	#region "Instance variables..."

@@ -7,11 +7,11 @@ internal partial class MessageBase
 	/// <summary>
 	/// The protocol kind is fixed at construction and cannot change later.
 	/// </summary>
-	public MessageBase(ProtocolKind MID) 
+	public MessageBase(ProtocolKind kind) 
 	{
-		m_enMID = MID;
+		m_protocolKind = kind;
 	}
-	private ProtocolKind m_enMID;
+	private ProtocolKind m_protocolKind;
 	protected MessageKind messageType;
 }
 

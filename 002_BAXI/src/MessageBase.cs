@@ -40,7 +40,7 @@ internal partial class MessageBase
 
     internal ProtocolKind GetProtocolKind()
     {
-        return m_enMID;
+        return m_protocolKind;
     }
 
     internal MessageKind GetMessageType()

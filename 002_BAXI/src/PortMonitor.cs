@@ -271,7 +271,7 @@ internal sealed class PortMonitor : NativeWindow
         NativeMethods.DeviceInterfaceBroadcast intf;
         intf = new NativeMethods.DeviceInterfaceBroadcast();
         intf.Size = Marshal.SizeOf(intf);
-        intf.DeviceType = 5;
+        intf.DeviceType = (int)NativeMethods.BroadcastType.DBT_DEVTYP_DEVICEINTERFACE;
         intf.Reserved = 0;
         intf.ClassGuid = NativeMethods.SecondaryInterfaceGuid;
 
