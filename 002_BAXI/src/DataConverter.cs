@@ -36,7 +36,7 @@ internal sealed class DataConverter
 
         for (int i = 0; i < length; i++)
         {
-            byteArray[i] = (byte)((char)data[i]);
+            byteArray[i] = (byte)data[i];
         }
 
         return byteArray;
@@ -62,8 +62,7 @@ internal sealed class DataConverter
         // Fills up to 8 nibbles from the right and keeps no leading zeros, so 0x1A3 gives "1A3"
         // and 0 gives "0".
         int index = 8;
-        String str = hexDigitChar[0].ToString(); 
-        char[] hexChar = new String(str[0], index).ToCharArray();
+        char[] hexChar = new String(hexDigitChar[0], index).ToCharArray();
 
         while (index > 0)
         {

@@ -71,14 +71,14 @@ internal sealed class MessageRouter
 
     private int CountItems(System.Collections.ArrayList _queue, object _obj)
     {
-        int rest;
+        int count;
 
         lock (_obj)
         {
-            rest = _queue.Count;
+            count = _queue.Count;
         }
 
-        return rest;
+        return count;
     }
 
     /// <summary>
