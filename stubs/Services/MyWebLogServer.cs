@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace QuasaRix.StandIns
 {
@@ -41,16 +40,7 @@ namespace QuasaRix.StandIns
         public void Start(int port)
         {
             Url = "http://127.0.0.1:" + port + "/API/api_quasarix_utf8.php";
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    try { Handle(_listener.GetContext()); }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
+            HttpStandIn.Listen(_listener, "http://127.0.0.1:" + port + "/", Handle);
         }
 
         public void Stop()

@@ -2,13 +2,11 @@
 // HTTP server on 127.0.0.1 answering in JSON: POST payment {amount, reference} with the outcome and
 // the receipts computed from the amount, POST capture (end of day) with the merchant receipt of the
 // day's totals, GET payment/latest with the latest payment's answer.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace QuasaRix.StandIns
@@ -31,16 +29,7 @@ namespace QuasaRix.StandIns
         public void Start(int port)
         {
             Url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    try { Handle(_listener.GetContext()); }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
+            HttpStandIn.Listen(_listener, Url, Handle);
         }
 
         public void Stop()

@@ -1,12 +1,10 @@
 // Stand-in for the receipt and central-log service (quasarix-api), which can't be reached here:
 // an HTTP server on 127.0.0.1 that keeps every post it receives (receipts to e-mail, log entries)
 // with its path.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 
 namespace QuasaRix.StandIns
 {
@@ -19,23 +17,13 @@ namespace QuasaRix.StandIns
         public void Start(int port)
         {
             Url = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(Url + "/");
-            _listener.Start();
-            new Thread(() =>
+            HttpStandIn.Listen(_listener, Url + "/", context =>
             {
-                while (_listener.IsListening)
-                {
-                    try
-                    {
-                        HttpListenerContext context = _listener.GetContext();
-                        string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                        lock (Posts)
-                            Posts.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
-                        context.Response.Close();
-                    }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                lock (Posts)
+                    Posts.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
+                context.Response.Close();
+            });
         }
 
         public void Stop()
